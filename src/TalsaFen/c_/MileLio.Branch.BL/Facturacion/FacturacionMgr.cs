@@ -1,0 +1,64 @@
+using System;
+using MileLio.Entities;
+using MileLio.Commons.Utils;
+using MileLio.BL;
+using System.Linq.Expressions;
+using MileLio.Commons.Utils.BLUtils;
+using MileLio.Commons.UILib;
+using MileLio.Commons;
+using MileLio.Branch.BL.Utils;
+using MileLio.Branch.BL.SyncLibs;
+using System.Data.Entity;
+using System.Data.Objects;
+using System.Data.Objects.DataClasses;
+using ValidacionFinancieraMOC;
+using MileLio.Commons.TransActServer;
+using System.Windows.Forms;
+using MileLio.Entities.Syncro;
+using MileLio.Entities.ControlReparto;
+using MileLio.Branch.BL.SyncLibs.FacturaVentaSync;
+namespace MileLio.Branch.BL
+{
+  public partial class FacturacionMgr : MileLio.Branch.BL.BranchBLManager
+  {
+    private void CreateMovimientoMedioPago(MileLio.Entities.Factura factura, MileLio.Entities.TipoDocumento tipoDocFactura, MileLio.Entities.TipoMedioPago tipoMedioPagoEfectivo)
+    {
+      if (!factura.FacturaNCs.IsNullOrEmpty())
+        factura.FacturaMedioPagoes.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
+        {
+          this.CreateMovimientoCaja(new MileLio.Entities.MovimientoCaja()
+          {
+            IDTipoMovimientoCaja = tipoDocFactura.IDTipoMovimientoCaja.Value,
+            Descripcion = mp.Descripcion,
+            IDCaja = this.Pos.IDCajaAcumula.Value,
+            IDMoneda = mp.ReferenceID<MileLio.Entities.FacturaMedioPago, Moneda>((Expression<Func<MileLio.Entities.FacturaMedioPago, Moneda>>)(x => x.Moneda)),
+            Monto = mp.Monto,
+            IDTipoMedioPago = tipoMedioPagoEfectivo.ID,
+            IDPlanPagos = mp.TarjetaCreditoIDPlanPagos,
+            Documento = (Documento) factura,
+            FechaHora = System.DateTime.Now,
+            IDTipoDocVale = new long?(),
+            FacturaMedioPago = mp
+          }, false);
+        }));
+      else
+        factura.FacturaMedioPagoes.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
+        {
+          this.CreateMovimientoCaja(new MileLio.Entities.MovimientoCaja()
+          {
+            IDTipoMovimientoCaja = tipoDocFactura.IDTipoMovimientoCaja.Value,
+            Descripcion = mp.Descripcion,
+            IDCaja = this.Pos.IDCajaAcumula.Value,
+            IDMoneda = mp.ReferenceID<MileLio.Entities.FacturaMedioPago, Moneda>((Expression<Func<MileLio.Entities.FacturaMedioPago, Moneda>>)(x => x.Moneda)),
+            IDPlanPagos = mp.TarjetaCreditoIDPlanPagos,
+            Monto = mp.Monto,
+            Documento = (Documento) factura,
+            IDTipoMedioPago = mp.IDTipoMedioPago ?? 0L,
+            FechaHora = System.DateTime.Now,
+            IDTipoDocVale = mp.TipoMPago != TipoMPago.Vale ? new long?() : mp.Vale == null ? new long?(mp.ValeTemp.IDTipoDocumento) : new long?(mp.Vale.IDTipoDocumento),
+            FacturaMedioPago = mp
+          }, false);
+        }));
+    }
+  }
+}
