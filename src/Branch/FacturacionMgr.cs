@@ -99,7 +99,7 @@ namespace MileLio.Branch.BL
             MovimientoCaja movCaja;
             if (!factura.MediosPago.Any()) 
             {
-                var tipoMedioPagoCC = Context.EmptyTipoMedioPagoSet.Where(x => x.tMedioPago == (long)TipoMPago.Cash).FirstOrDefault();
+                var tipoMedioPagoCC = Context.EmptyTipoMedioPagoSet.Where(x => x.tMedioPago == (long)TipoMPago.Efectivo).FirstOrDefault();
                 if (tipoMedioPagoCC != null)
                 {
                     movCaja = new MovimientoCaja {
@@ -123,10 +123,10 @@ namespace MileLio.Branch.BL
                 return;
             }
 
-            TipoMedioPago tipoMedioPagoEfectivo = factura.MediosPago.Where(x => x.TipoMPago == TipoMPago.Cash).Select(x => x.TipoMedioPago).FirstOrDefault();
+            TipoMedioPago tipoMedioPagoEfectivo = factura.MediosPago.Where(x => x.TipoMPago == TipoMPago.Efectivo).Select(x => x.TipoMedioPago).FirstOrDefault();
 
             // agrego movimientos de caja de efectivo
-            factura.MediosPago.Where(x => x.TipoMPago == TipoMPago.Cash).ToList()
+            factura.MediosPago.Where(x => x.TipoMPago == TipoMPago.Efectivo).ToList()
                                 .ForEach(
                                     x => movCaja = new MovimientoCaja()
                                     {
@@ -146,7 +146,7 @@ namespace MileLio.Branch.BL
 
             // TEC-229
             // los MovimientosDeCaja se dan para todas las formas de pago excepto Efectivo 
-            factura.MediosPago.Where(x => x.TipoMPago != TipoMPago.Cash && x.TipoMPago != TipoMPago.None).ToList()
+            factura.MediosPago.Where(x => x.TipoMPago != TipoMPago.Efectivo && x.TipoMPago != TipoMPago.TarjetaFidelizacion).ToList()
                     .ForEach(
                         x => movCaja = new MovimientoCaja()
                                 {
@@ -178,12 +178,12 @@ namespace MileLio.Branch.BL
             {
                 EntityID<Moneda> eidFmpMoneda = new EntityID<Moneda>(fmp.IDMoneda.Value);
                 TipoMedioPago tipomp = Context.EmptyTipoMedioPagoSet.Single(x => (long?)x.IDTipoMedioPago == fmp.IDTipoMedioPago);
-                if (tipomp.TipoMPago == TipoMPago.Cash)
+                if (tipomp.TipoMPago == TipoMPago.Efectivo)
                 {
                     totalMPagosEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
                 }
 
-                if (tipomp.TipoMPago != TipoMPago.None)
+                if (tipomp.TipoMPago != TipoMPago.TarjetaFidelizacion)
                 {
                     totalMedioPagosEnUSD += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
                 }

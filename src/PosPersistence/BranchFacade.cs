@@ -402,7 +402,7 @@ namespace MileLio.Branch.BL
                     FacturacionMgr facmgr = new FacturacionMgr(ctx, this.CallerUser, this.Sucursal, this.Pos);
                     
                     MovimientoCaja mov = facmgr.CreateMovimientoCaja(tipoMovCajaID, tipoMedioPagoID, monedaID, planPagos,
-                                                                                     montoEnMonedaOrigen, descripcion, nroComprobante);
+                                                                                     montoEnMonedaOrigen, descripcion, nroComprobante, true);
                     
                     ctx.SaveChanges();
                     mov.AcceptChanges();
@@ -609,7 +609,7 @@ namespace MileLio.Branch.BL
                         Factura tempfactura = factura.Clone(false);
                         FacturacionMgr facMgr = new FacturacionMgr(ctx, CallerUser, Sucursal, Pos);
 
-                        ReturnFacturacion retFact = facMgr.CreateFacturaRetail(tempfactura, null,tarjetaFidelizacion.GetEntityID(), vueltoMonedaLocal, vueltoMonedaUSD);
+                        ReturnFacturacion retFact = facMgr.CreateFacturaRetail(tempfactura, null,tarjetaFidelizacion.GetEntityID(), vueltoMonedaLocal, vueltoMonedaUSD, tempfactura.TipoDocumento.Manual, false);
                         
                         ctx.SaveChanges();
 
@@ -743,7 +743,7 @@ namespace MileLio.Branch.BL
         {
             foreach (FacturaMedioPago mp in factura.MediosPago)
             {
-                if (mp.TipoMPago == TipoMPago.VALE)
+                if (mp.TipoMPago == TipoMPago.Vale)
                     if (mp.Vale.Utilizado && mp.Vale.FacturaMedioPagoUso == null)//Si es vale, está utilizado y no tiene FacturaMedioPagoUso asociado, es un vale manual.
                         return mp;
             }
@@ -1186,6 +1186,35 @@ namespace MileLio.Branch.BL
                     facMgr.RollBackFactura(factura);
                     
                     ctx.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw BLExceptionHandler.HandleException(ex);
+            }
+        }
+
+        public Factura AnularFactura(EntityID<Factura> facturaID, string obs, string serieDocumentoExtorno, long numeroDocumentomExtorno)
+        {
+            try
+            {
+                using (MileLioEntities ctx = CreateNewContext())
+                {
+                    if (ctx.Connection.State != System.Data.ConnectionState.Open)
+                        ctx.Connection.Open();
+
+                    using (var transaction = ctx.Connection.BeginTransaction())
+                    {
+                        FacturacionMgr facMgr = new FacturacionMgr(ctx, CallerUser, Sucursal, Pos);
+
+                        Factura notaCredito = facMgr.AnularFactura(facturaID, obs, serieDocumentoExtorno, numeroDocumentomExtorno);
+
+                        ctx.SaveChanges();
+
+                        transaction.Commit();
+
+                        return notaCredito;
+                    }
                 }
             }
             catch (Exception ex)

@@ -29,14 +29,14 @@ namespace MileLio.Branch.BL
 
             var guid = Guid.NewGuid();
             MovimientoCaja mc = CreateMovimientoCaja(tipoMovimientoCaja.GetEntityID(), medioPago, moneda, planPagos, -monto, descripcion,
-                inventaryRelevant: true, groupId: guid);
+                null, true, batchID: guid);
 
             List<MovimientoCaja> allMovs = new List<MovimientoCaja>() { mc };
             foreach (var item in items)
             {
                 allMovs.Add(CreateMovimientoCaja(tipoMovimientoCaja.GetEntityID(), item.TipoMedioPago.GetEntityID<TipoMedioPago>(),
                     item.Moneda.GetEntityID<Moneda>(), item.PlanPagos.GetEntityID<PlanPagos>(), item.Monto, descripcion,
-                inventaryRelevant: true, groupId: guid));
+                null, true, batchID: guid));
             }
             return allMovs;
         }

@@ -34,7 +34,7 @@ namespace MileLio.Branch.BL
             }
             else
             {
-                if (e.ArqueoApertura != null && e.ArqueoApertura.TipoArqueo != TipoArqueo.APERTURA)
+                if (e.ArqueoApertura != null && e.ArqueoApertura.TipoArqueo != TipoArqueo.Apertura)
                     throw new ErrorDeProgramacionException("El arqueo de apertura para los movimientos de caja debe ser de Tipo APERTURA");
             }
 

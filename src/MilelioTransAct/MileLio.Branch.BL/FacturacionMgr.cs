@@ -11,7 +11,7 @@ using ValidacionFinancieraMOC.Validacion_Monetario.Exceptions;
 
 namespace MileLio.Branch.BL
 {
-    public partial class FacturacionMgr : BranchBLManager.BranchBLManager
+    public partial class FacturacionMgr : BranchBLManager
     {
         internal Factura GetFacturaForFacturacion(EntityID<Factura> idFactura)
         {

@@ -32,7 +32,7 @@ namespace MileLio.Branch.BL
                 if (arqueo.Valores.Any(x => x.MontoTeorico < 0 || x.MontoReal < 0))
                     throw new BusinessException(ExceptionsMsgs.ArqueoCaja_ValoresNegativos);
 
-                if (arqueo.TipoArqueo != TipoArqueo.PreApertura && arqueo.Valores.Any(x => x.TipoValorArqueo != TipoValorArqueo.CONCEPTO && Math.Abs(x.MontoReal - x.MontoTeorico) > (decimal) 0.1))
+                if (arqueo.TipoArqueo != TipoArqueo.PreApertura && arqueo.Valores.Any(x => x.TipoValorArqueo != TipoValorArqueo.MedioPago && Math.Abs(x.MontoReal - x.MontoTeorico) > (decimal) 0.1))
                     throw new ErrorDeProgramacionException("No se puede guardar un arqueo con diferencias en los comprobantes");
 
                 if (Pos.CajaAcumula == null)
@@ -57,12 +57,12 @@ namespace MileLio.Branch.BL
 
                 /// Elimino los montos de valores en 0 y 0
                 arqueo.Valores.Where(x => x.MontoReal == 0 && x.MontoTeorico == 0).ToList().ForEach(x => arqueo.Valores.Remove(x));
-                if (arqueo.Valores.Where(x=> x.TipoValorArqueo == TipoValorArqueo.CONCEPTO && x.TipoMedioPago == null).Any())
+                if (arqueo.Valores.Where(x=> x.TipoValorArqueo == TipoValorArqueo.MedioPago && x.TipoMedioPago == null).Any())
                     throw new ErrorDeProgramacionException("Error en los medios de pago. Cierre y vuelva a abrir la pantalla");
 
                 /// Obtengo el valor de efectivo en moneda local
-                var monedaLocalEfectivo = arqueo.Valores.Where(x => x.TipoValorArqueo == TipoValorArqueo.CONCEPTO &&
-                                                                    x.TipoMedioPago.TipoMPago == TipoMPago.EFECTIVO &&
+                var monedaLocalEfectivo = arqueo.Valores.Where(x => x.TipoValorArqueo == TipoValorArqueo.MedioPago &&
+                                                                    x.TipoMedioPago.TipoMPago == TipoMPago.Efectivo &&
                                                                     x.Moneda.ID == Empresa.IDMonedaLocal).FirstOrDefault();
 
                 decimal montoDif = 0;

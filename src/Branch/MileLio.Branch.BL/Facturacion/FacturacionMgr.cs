@@ -21,7 +21,7 @@ using DevExpress.XtraReports.UI;
 using MileLio.Commons.Utils.Messages;
 
 namespace MileLio.Branch.BL {
-    public class FacturacionMgr : BranchBLManager {
+    public partial class FacturacionMgr : BranchBLManager {
 
         /// <summary>
         /// Anula una Factura generando su nota de credito - no cobra ningun arancel de tarjeta de credito

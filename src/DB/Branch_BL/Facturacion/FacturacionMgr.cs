@@ -63,7 +63,7 @@ namespace MileLio.Branch.BL
 
         #endregion
 
-        internal ParamObjects.ReturnFacturacion CreateFacturaRetail(Factura factura, Vale valeManual, EntityID<FidelizacionCliente> idTarjetaFidelizacion, decimal vueltoMonedaLocal, decimal vueltoMonedaUSD, bool tipoDocumentoManual, bool isAnulacion)
+        internal Common.BL.ParamObjects.ReturnFacturacion CreateFacturaRetail(Factura factura, Vale valeManual, EntityID<FidelizacionCliente> idTarjetaFidelizacion, decimal vueltoMonedaLocal, decimal vueltoMonedaUSD, bool tipoDocumentoManual, bool isAnulacion)
         {
             #region check numero interno de documento manual (ya existe?)
             if (tipoDocumentoManual)
@@ -128,7 +128,7 @@ namespace MileLio.Branch.BL
 
         #region Mayorista
 
-        internal void CreateFacturaMayorista(Factura factura, EntityID<FidelizacionCliente> tarjetaFidelizacionID, bool isAnulacion)
+        internal void CreateFacturaMayorista(Factura factura, EntityID<FidelizacionCliente> tarjetaFidelizacionID, bool isAnulacion = false)
         {
             var res = CreateFacturaPrivate(TipoFactura.Mayorista, factura, null, tarjetaFidelizacionID, 0, 0, isAnulacion);
         }

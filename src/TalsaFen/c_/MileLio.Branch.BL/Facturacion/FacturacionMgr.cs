@@ -24,7 +24,7 @@ namespace MileLio.Branch.BL
     private void CreateMovimientoMedioPago(MileLio.Entities.Factura factura, MileLio.Entities.TipoDocumento tipoDocFactura, MileLio.Entities.TipoMedioPago tipoMedioPagoEfectivo)
     {
       if (!factura.FacturaNCs.IsNullOrEmpty())
-        factura.FacturaMedioPagoes.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
+        factura.MediosPago.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
         {
           this.CreateMovimientoCaja(new MileLio.Entities.MovimientoCaja()
           {
@@ -42,7 +42,7 @@ namespace MileLio.Branch.BL
           }, false);
         }));
       else
-        factura.FacturaMedioPagoes.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
+        factura.MediosPago.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
         {
           this.CreateMovimientoCaja(new MileLio.Entities.MovimientoCaja()
           {

@@ -177,7 +177,7 @@ namespace MileLio.Branch.BL
                 EntityID<FidelizacionCliente> fidCli = null;
                 bool seActualizoFid = false; //aca no importa nada, no lo voy a usar
 
-                CreateFacturaMayorista(factura, fidCli, out seActualizoFid);
+                CreateFacturaMayorista(factura, fidCli);
             }
             else
             {
