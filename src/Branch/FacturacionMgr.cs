@@ -12,8 +12,6 @@ using MileLio.Commons.Exceptions;
 using MileLio.Branch;
 using MileLio.Common.BL;
 using MileLio.Common.BL.ParamObjects;
-using MileLio.Entities.Utils;
-using ValidacionFinancieraMOC;
 
 namespace MileLio.Branch.BL
 {
@@ -133,7 +131,7 @@ namespace MileLio.Branch.BL
                                         IDTipoMovimientoCaja = tipoDocFactura.IDTipoMovimientoCaja.Value,
                                         Descripcion = "",
                                         IDCaja = Pos.IDCajaDefault.Value,
-                                        IDMoneda = factura.Moneda.ID,
+                                        IDMoneda = x.IDMoneda.Value,
                                         // si el medio de pago es un efectivo le resto el vuelto al monto, ya que el vuelto es siempre en efectivo (TEC-367)
                                         Monto = x.Monto - FacturacionMgr.GetVueltoConMedioPagoEfectivo(x.IDMoneda.Value, vueltoMonedaLocal, vueltoMonedaUSD, tipoMedioPagoEfectivo),
                                         IDTipoMedioPago = x.IDTipoMedioPago.Value,
@@ -153,7 +151,7 @@ namespace MileLio.Branch.BL
                                     IDTipoMovimientoCaja = tipoDocFactura.IDTipoMovimientoCaja.Value,
                                     Descripcion = "",
                                     IDCaja = Pos.IDCajaDefault.Value,
-                                    IDMoneda = factura.Moneda.ID,
+                                    IDMoneda = x.IDMoneda.Value,
                                     Monto = x.Monto,
                                     IDTipoMedioPago = x.IDTipoMedioPago.Value,
                                     IDPlanPagos = null,

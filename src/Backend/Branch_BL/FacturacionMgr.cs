@@ -2,7 +2,6 @@ using MileLio.Commons;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
-using MileLio.Reports;
 using System;
 using System.Collections.Generic;
 using System.Data;

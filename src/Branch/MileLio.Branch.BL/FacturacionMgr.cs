@@ -6,7 +6,6 @@ using MileLio.Common.BL;
 using MileLio.Common.BL.ParamObjects;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Security.Permisoss;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
 

@@ -3,10 +3,7 @@ using MileLio.Commons.Utils;
 using System.Data.Objects;
 using MileLio.Entities;
 using MileLio.Commons;
-using MileLio.Branch.BLManager;
 using MileLio.Common.BL;
-using ValidacionFinancieraMOC.Validacion_Monetario;
-using ValidacionFinancieraMOC.Validacion_Monetario.Exceptions;
 
 
 namespace MileLio.Branch.BL

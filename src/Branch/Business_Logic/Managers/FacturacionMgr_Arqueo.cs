@@ -5,7 +5,6 @@ using System.Transactions;
 
 using MileLio.Common.BL;
 using MileLio.Commons.Exceptions;
-using MileLio.Commons.Extensions;
 using MileLio.Commons.Helpers;
 using MileLio.Commons.Interfaces;
 using MileLio.Commons.Properties;

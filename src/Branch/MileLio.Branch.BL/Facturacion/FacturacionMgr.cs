@@ -6,19 +6,8 @@ using MileLio.Commons.Exceptions;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
 using MileLio.Commons.Properties;
-using MileLio.Commons.Configuration;
-using MileLio.Branch.BL.Dto;
-using MileLio.Branch.Utils.Reports;
 using System.Data;
-using MileLio.Branch.BL.Validations.Prestamos;
-using MileLio.Branch.BL.Printers;
-using MileLio.Cheques.Common.BL;
-using MileLio.Branch.BL.Arqueos;
-using MileLio.WS.Client.BL;
-using MileLio.Branch.Utils.Printers;
-using MileLio.WS.Client.BL.Mensajes.Promociones.Financieras;
 using DevExpress.XtraReports.UI;
-using MileLio.Commons.Utils.Messages;
 
 namespace MileLio.Branch.BL {
     public partial class FacturacionMgr : BranchBLManager {

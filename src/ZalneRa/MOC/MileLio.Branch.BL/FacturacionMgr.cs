@@ -4,13 +4,8 @@ using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
-using MileLio.Entities.CashDraw;
-using MileLio.Entities.Coupon;
-using MileLio.Entities.Invoice;
-using MileLio.Entities.Documents;
 using System.Data.Objects.DataClasses;
 using MileLio.Common.BL;
-using MileLio.Branch.Entities.Invoice;
 
 namespace MileLio.Branch.BL
 {

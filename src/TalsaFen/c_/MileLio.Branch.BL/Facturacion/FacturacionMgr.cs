@@ -1,29 +1,17 @@
 using System;
 using MileLio.Entities;
 using MileLio.Commons.Utils;
-using MileLio.BL;
 using System.Linq.Expressions;
-using MileLio.Commons.Utils.BLUtils;
-using MileLio.Commons.UILib;
 using MileLio.Commons;
-using MileLio.Branch.BL.Utils;
-using MileLio.Branch.BL.SyncLibs;
-using System.Data.Entity;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
-using ValidacionFinancieraMOC;
-using MileLio.Commons.TransActServer;
-using System.Windows.Forms;
-using MileLio.Entities.Syncro;
-using MileLio.Entities.ControlReparto;
-using MileLio.Branch.BL.SyncLibs.FacturaVentaSync;
 namespace MileLio.Branch.BL
 {
   public partial class FacturacionMgr : MileLio.Branch.BL.BranchBLManager
   {
     private void CreateMovimientoMedioPago(MileLio.Entities.Factura factura, MileLio.Entities.TipoDocumento tipoDocFactura, MileLio.Entities.TipoMedioPago tipoMedioPagoEfectivo)
     {
-      if (!factura.FacturaNCs.IsNullOrEmpty())
+      if (!factura.FacturasContraDocumento.IsNullOrEmpty())
         factura.MediosPago.ForEach((System.Action<MileLio.Entities.FacturaMedioPago>) (mp =>
         {
           this.CreateMovimientoCaja(new MileLio.Entities.MovimientoCaja()

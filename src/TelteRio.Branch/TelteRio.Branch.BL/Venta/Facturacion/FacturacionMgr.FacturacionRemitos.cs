@@ -9,11 +9,6 @@ using MileLio.Commons.Interfaces;
 using MileLio.Common.BL;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
-using MileLio.Common.BL.Cta_Cte;
-using MileLio.Common.BL.Security;
-using MileLio.Common.BL.Model;
-using MileLio.Commons.Log;
-using MileLio.Common.BL.Productos;
 
 namespace MileLio.Branch.BL
 {

@@ -1,0 +1,8 @@
+namespace MileLio.Common.BL
+{
+    public class SerieNumero
+    {
+        public string Serie { get; set; }
+        public long Numero { get; set; }
+    }
+}

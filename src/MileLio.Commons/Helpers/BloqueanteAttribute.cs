@@ -1,0 +1,9 @@
+using System;
+
+namespace MileLio.Commons.Helpers
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class BloqueanteAttribute : Attribute
+    {
+    }
+}

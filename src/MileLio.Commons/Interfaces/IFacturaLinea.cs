@@ -1,0 +1,10 @@
+namespace MileLio.Commons.Interfaces
+{
+    public interface IFacturaLinea
+    {
+        decimal Impuesto { get; }
+        bool EsExento { get; }
+        decimal PrecioUnitario { get; }
+        decimal Cantidad { get; }
+    }
+}

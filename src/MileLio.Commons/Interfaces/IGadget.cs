@@ -1,0 +1,7 @@
+namespace MileLio.Commons.Interfaces
+{
+    public interface IGadget
+    {
+        long IDImplementacion { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using MileLio.Commons.CreditValidations;
+
+namespace MileLio.CreditValidation.MOC
+{
+    public class MOCCreditValidator : CreditValidator
+    {
+        public MOCCreditValidator(CreditValidatorConfig config)
+            : base(config)
+        {
+        }
+    }
+}
