@@ -48,7 +48,6 @@ namespace MileLio.Branch.BL
                 TipoArqueo = tipoArqueo,
                 UsuarioResponsable = CallerUser
             };
-
             if (tipoArqueo == TipoArqueo.PreApertura || tipoArqueo == TipoArqueo.Apertura)
             {
                 var monedas = Context.EmptyMonedaSet.Select(x => x.IDMoneda).ToList();
@@ -57,13 +56,11 @@ namespace MileLio.Branch.BL
                         arqueo.Valores.Add(NewValorArqueoCaja(tipoMedioPago.IDTipoMedioPago, idMoneda, null, null));
                 return arqueo;
             }
-
             var apertura = GetAperturaCajaActual();
             if (apertura == null)
                 throw new BusinessException(Messages.ArqueoCaja_CajaAlreadyCerrada);
             if (tipoArqueo == TipoArqueo.Cierre)
                 arqueo.AperturaCaja = Context.EmptyArqueoCajaSet.Single(x => x.IDArqueoCaja == apertura.Item1.ID);
-
             var signos = Context.EmptyTipoMovimientoCajaSet.ToDictionary(x => x.IDTipoMovimientoCaja, x => (Signo)x.tSigno == Signo.Resta ? -1M : 1M);
             var grupos = Context.EmptyMovimientoCajaSet
                 .Where(x => x.IDCaja == idCaja && x.IDArqueoApertura == apertura.Item1.ID)
@@ -105,7 +102,6 @@ namespace MileLio.Branch.BL
             var mov = Context.EmptyMovimientoCajaSet.FirstOrDefault(x => x.IDMovimientoCaja == idMovimientoCaja.ID);
             if (mov == null)
                 throw new EntityNotFoundException(typeof(MovimientoCaja), idMovimientoCaja.ID);
-
             CreateMovimientoCaja(new MovimientoCaja
             {
                 IDTipoMovimientoCaja = mov.IDTipoMovimientoCaja,
@@ -130,7 +126,6 @@ namespace MileLio.Branch.BL
             var arqueos = Context.EmptyArqueoCajaSet.Where(x => ids.Contains(x.IDArqueoCaja) && x.TipoArqueo == TipoArqueo.Cierre).ToList();
             if (arqueos.Count != ids.Distinct().Count())
                 throw new EntityNotFoundException(typeof(ArqueoCaja), ids.First(x => arqueos.All(a => a.IDArqueoCaja != x)));
-
             foreach (var cierre in arqueos)
             {
                 cierre.StartTracking();

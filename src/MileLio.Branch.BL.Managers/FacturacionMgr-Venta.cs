@@ -24,10 +24,8 @@ namespace MileLio.Branch.BL
             var apertura = GetAperturaCajaActual();
             if (apertura == null)
                 throw new BusinessException(Messages.MovimientoCaja_CajaCerrada);
-
             long idTipoDoc = factura.ReferenceID(x => x.TipoDocumento);
             TipoDocumento tipoDoc = Context.EmptyTipoDocumentoSet.Single(x => x.IDTipoDocumento == idTipoDoc);
-
             factura.IDTipoDocumento = idTipoDoc;
             factura.IDArqueoApertura = apertura.Item1.ID;
             factura.TipoFactura = tipoFactura;
@@ -45,21 +43,23 @@ namespace MileLio.Branch.BL
                 factura.NumeroInterno = GetSiguienteNumeroInterno(tipoDoc);
             }
             factura.Nombre = tipoDoc.Nombre + " " + factura.SerieYNroInterno;
-
+            // Como el fix-up de las STE: FK desde la navegacion (AnularFactura solo asigna TipoMedioPago)
+            factura.MediosPago.ForEach(x => x.IDTipoMedioPago = x.ReferenceID(m => m.TipoMedioPago));
             Context.LoadPropertiesIfNull(factura, x => x.Moneda, x => x.MediosPago[0].TipoMedioPago, x => x.MediosPago[0].Vale,
                 x => x.MediosPago[0].TarjetaFidFidelizacionCliente);
-
             FidelizacionCliente fidelizacion = idTarjetaFidelizacion == null ? null
                 : Context.EmptyFidelizacionClienteSet.Single(x => x.IDFidelizacionCliente == idTarjetaFidelizacion.ID);
-
             ReturnFacturacion ret = GetReturnFactura(factura, fidelizacion == null ? null : fidelizacion.TarjetaFidelizacion, tipoDoc.EsDevolucion, isAnulacion);
             if (ret == null && !isAnulacion)
                 throw new BusinessException(Messages.Facturacion_PagosNoCubrenTotal);
             ret = ret ?? new ReturnFacturacion();
-
             GenerateMovimientosStockFactura(factura, tipoDoc);
+            // En una anulacion se devuelve lo que quedo en caja: los pagos menos el vuelto
+            if (isAnulacion && vueltoMonedaLocal == 0 && vueltoMonedaUSD == 0)
+                vueltoMonedaLocal = ret.VueltoEfectivoEnMonedaFactura;
             GenerateMovimientosDeCajaFactura(factura, tipoDoc, vueltoMonedaLocal, vueltoMonedaUSD);
-
+            // Los movimientos de los pagos llegan a la factura sin apertura ni cotizacion
+            factura.MovimientosCaja.Where(x => !x.IDArqueoApertura.HasValue).ToList().ForEach(x => CreateMovimientoCaja(x));
             // En una anulacion AnularFactura ya libero los vales, y los puntos no se descuentan
             foreach (var mp in isAnulacion ? new List<FacturaMedioPago>() : factura.MediosPago)
             {
@@ -79,7 +79,6 @@ namespace MileLio.Branch.BL
                     Context.ApplyChanges(mp.TarjetaFidFidelizacionCliente);
                 }
             }
-
             if (ret.VueltoValeEnMonedaFactura > 0)
             {
                 TipoDocumento tipoDocVale = GetTipoDocumentoValeAutoGenerado(tipoDoc);
@@ -101,14 +100,12 @@ namespace MileLio.Branch.BL
                 ret.ValeVuelto = vale;
                 Context.ApplyChanges(vale);
             }
-
             if (fidelizacion != null && ret.PuntosGenerados != 0)
             {
                 fidelizacion.StartTracking();
                 fidelizacion.Puntos += ret.PuntosGenerados;
                 Context.ApplyChanges(fidelizacion);
             }
-
             Context.ApplyChanges(factura);
             return ret;
         }
@@ -121,16 +118,16 @@ namespace MileLio.Branch.BL
                 .Select(x => x.NumeroInterno).DefaultIfEmpty(0L).Max() + 1;
         }
 
-        // Guarda la factura como suspendida: sin numerar y sin movimientos
+        // Guarda la factura como suspendida: sin numerar, sin apertura de caja y sin movimientos
         internal void SuspenderFactura(Factura factura, TipoDocumento tipoDoc)
         {
-            var apertura = GetAperturaCajaActual();
             factura.IDTipoDocumento = tipoDoc.IDTipoDocumento;
-            factura.IDArqueoApertura = apertura == null ? null : (long?)apertura.Item1.ID;
             factura.IDEmpresa = Empresa.ID;
             factura.IDSucursal = Sucursal.ID;
             factura.IDPOS = Pos.ID;
             factura.IDCajero = CallerUser.ID;
+            factura.FechaDocumento = CommonFacade.FechaActual();
+            factura.Nombre = tipoDoc.Nombre + " " + factura.FechaDocumento.ToString("dd/MM/yyyy HH:mm");
             factura.Suspendida = true;
             Context.ApplyChanges(factura);
         }

@@ -92,6 +92,12 @@ namespace System.Data.Objects
                 counters.Clear();
                 snaps.Clear();
                 rows.ForEach(Put);
+                // association lists (no navigation back) come as rows holding only their key: point them at the stored rows
+                foreach (var e in rows)
+                    foreach (var l in Meta(e).Lists.Where(x => x.Back == null))
+                        if (l.Prop.GetValue(e) is IList list)
+                            for (int i = 0; i < list.Count; i++)
+                                list[i] = Find(list[i].GetType(), KeyOf(list[i])) ?? list[i];
                 FixUp(AllRows());
                 Accept(AllRows());
             }

@@ -194,7 +194,7 @@ namespace MileLio.Branch.BL
                                         trsFacturarStr += String.Format("{0}{1}", trsFacturarStr.IsNullOrWhiteSpace() ? String.Empty : ", ", tr.Nombre);
                                     });
                     if (!trsFacturarStr.IsNullOrWhiteSpace())
-                        arqueo.Comentarios += Environment.NewLine + "Transacciones Confirmadas no Facturadas: " + trsFacturarStr;
+                        arqueoCaja.Comentarios += Environment.NewLine + "Transacciones Confirmadas no Facturadas: " + trsFacturarStr;
                 }
 
                 /// Remesa por cierre de caja
