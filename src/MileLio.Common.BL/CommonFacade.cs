@@ -134,8 +134,8 @@ namespace MileLio.Common.BL
                     FechaDesde = o.FechaDesde,
                     FechaHasta = o.FechaHasta,
                     MontoObjetivo = o.Monto,
-                    MontoVendido = ctx.EmptyFacturaSet.Where(f => f.IDSucursal == sucursal.ID && !f.Suspendida && f.FechaDocumento >= o.FechaDesde
-                                                                 && f.FechaDocumento < o.FechaHasta.Date.AddDays(1)).ToList()
+                    MontoVendido = ctx.EmptyFacturaSet.Where(f => f.IDSucursal == sucursal.ID && !f.Suspendida && f.FechaDocumento >= (o.Diario ? hoy : o.FechaDesde)
+                                                                 && f.FechaDocumento < (o.Diario ? hoy : o.FechaHasta.Date).AddDays(1)).ToList()
                         .Sum(f => (f.TipoDocumento.EsDevolucion ? -1 : 1) * productoMgr.ConvertPrecio(f.TotalFinalIVAIncl,
                                   new EntityID<Moneda>(f.IDMoneda.Value), Empresa.Moneda.GetEntityID(), false, sucursal))
                 }).ToList();

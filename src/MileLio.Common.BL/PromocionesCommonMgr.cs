@@ -31,7 +31,12 @@ namespace MileLio.Common.BL
                 total += descuentoPromo;
             }
             if (total != 0)
+            {
                 new FacturacionCommonMgr(Context, CallerUser, Empresa, Sucursal).CalculateFacturaTotals(factura, true);
+                // lo adeudado en el unico termino de pago sigue al nuevo total
+                if (factura.TerminosPago.Count == 1)
+                    factura.TerminosPago[0].Monto = factura.TotalFinalIVAIncl;
+            }
             return total;
         }
     }
