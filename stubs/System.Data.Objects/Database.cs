@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data.Objects.DataClasses;
 using System.Linq;
+using System.Reflection;
 
 namespace System.Data.Objects
 {
@@ -13,6 +14,8 @@ namespace System.Data.Objects
         private Dictionary<Type, Dictionary<long, object>> stores = new Dictionary<Type, Dictionary<long, object>>();
         private Dictionary<Type, long> counters = new Dictionary<Type, long>();
         private Dictionary<object, Snap> snaps = new Dictionary<object, Snap>(same);
+        private int open;
+        private Action saved;
         private class Snap
         {
             public object[] Navs;
@@ -91,6 +94,7 @@ namespace System.Data.Objects
                 stores.Clear();
                 counters.Clear();
                 snaps.Clear();
+                open = 0;
                 rows.ForEach(Put);
                 // association lists (no navigation back) come as rows holding only their key: point them at the stored rows
                 foreach (var e in rows)
@@ -262,14 +266,33 @@ namespace System.Data.Objects
             }
             return gone.Count;
         }
-        internal Action Checkpoint()
+        // what a context changed and did not save never reached the database: it goes back when the last open context closes
+        internal void Opened()
+        {
+            lock (this)
+                if (open++ == 0)
+                    saved = Checkpoint(false);
+        }
+        internal void Saved()
+        {
+            lock (this)
+                if (open > 0)
+                    saved = Checkpoint(false);
+        }
+        internal void Closed()
+        {
+            lock (this)
+                if (open > 0 && --open == 0)
+                    saved();
+        }
+        internal Action Checkpoint(bool all)
         {
             lock (this)
             {
                 var keptStores = stores.ToDictionary(kv => kv.Key, kv => new Dictionary<long, object>(kv.Value));
                 var keptCounters = new Dictionary<Type, long>(counters);
                 var keptSnaps = new Dictionary<object, Snap>(snaps, same);
-                var rows = AllRows().Select(Keep).ToList();
+                var rows = AllRows().Select(e => Keep(e, all)).ToList();
                 return () =>
                 {
                     lock (this)
@@ -282,18 +305,22 @@ namespace System.Data.Objects
                 };
             }
         }
-        private static Action Keep(object e)
+        // all: every field, as a transaction keeps it; else the mapped properties only (what the database holds)
+        private static Action Keep(object e, bool all)
         {
-            var fields = Meta(e).Fields;
-            var values = fields.Select(f => f.GetValue(e)).ToArray();
+            var members = all ? Meta(e).Fields.Cast<MemberInfo>().ToArray() : Meta(e).Props;
+            var values = members.Select(x => x is FieldInfo f ? f.GetValue(e) : ((PropertyInfo)x).GetValue(e)).ToArray();
             var items = values.Select(v => v is IList l && !(v is Array) ? l.Cast<object>().ToArray() : null).ToArray();
-            var tracker = (e as IObjectWithChangeTracker)?.ChangeTracker;
+            var tracker = all ? (e as IObjectWithChangeTracker)?.ChangeTracker : null;
             var state = tracker?.State;
             return () =>
             {
-                for (int i = 0; i < fields.Length; i++)
+                for (int i = 0; i < members.Length; i++)
                 {
-                    fields[i].SetValue(e, values[i]);
+                    if (members[i] is FieldInfo f)
+                        f.SetValue(e, values[i]);
+                    else
+                        ((PropertyInfo)members[i]).SetValue(e, values[i]);
                     if (items[i] != null)
                     {
                         var list = (IList)values[i];

@@ -15,7 +15,12 @@ namespace System.Data.Objects
         }
         public EntityTransaction BeginTransaction()
         {
-            return new EntityTransaction(db.Checkpoint());
+            var back = db.Checkpoint(true);
+            return new EntityTransaction(() =>
+            {
+                back();
+                db.Saved();
+            });
         }
     }
 }

@@ -17,6 +17,7 @@ namespace System.Data.Objects
         public List<Ref> Refs = new List<Ref>();
         public List<Lst> Lists = new List<Lst>();
         public FieldInfo[] Fields;
+        public PropertyInfo[] Props;
         public class Ref
         {
             public PropertyInfo Nav;
@@ -68,6 +69,7 @@ namespace System.Data.Objects
             for (var b = t; b != null; b = b.BaseType)
                 fields.AddRange(b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
             m.Fields = fields.ToArray();
+            m.Props = props.ToArray();
             return m;
         }
     }

@@ -7,12 +7,14 @@ namespace System.Data.Objects
     public class ObjectContext : IDisposable
     {
         private readonly Database db;
+        private bool disposed;
         private readonly List<object> added = new List<object>();
         private readonly HashSet<object> deleted = new HashSet<object>(ReferenceEqualityComparer.Instance);
         public ObjectContext(string connectionString)
         {
             ConnectionString = connectionString;
             db = Database.Get(connectionString);
+            db.Opened();
             Connection = new EntityConnection(db);
         }
         public string ConnectionString { get; }
@@ -34,6 +36,7 @@ namespace System.Data.Objects
         public int SaveChanges()
         {
             int n = db.Save(added, deleted);
+            db.Saved();
             added.Clear();
             deleted.Clear();
             return n;
@@ -44,6 +47,9 @@ namespace System.Data.Objects
         }
         public void Dispose()
         {
+            if (!disposed)
+                db.Closed();
+            disposed = true;
             added.Clear();
             deleted.Clear();
             Connection.State = ConnectionState.Closed;
