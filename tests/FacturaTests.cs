@@ -254,6 +254,17 @@ namespace MileLio.Branch.BL.Tests
         }
 
         [Fact]
+        public void AnularFactura_EfectivoConVuelto()
+        {
+            AbrirCaja();
+            // 1490 pagados con 2000 en efectivo y 510 de vuelto: la nota de credito devuelve los 1490 que quedaron en caja
+            var id = Facade.CreateFacturaRetail(NuevaFactura(1, DosLineas, new[] { 2m, 1, 2000 }), null, 510, 0).Item2.IDDocumento;
+            Imprimir(id);
+            Facade.AnularFactura(new EntityID<Factura>(id), "Anulada", null, 0);
+            Assert.Equal(0, Facade.CreateNewArqueoCaja(TipoArqueo.Cierre).Valores.Sum(x => x.MontoTeorico));
+        }
+
+        [Fact]
         public void UpdateFechaFacturaManual()
         {
             AbrirCaja();

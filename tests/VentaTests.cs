@@ -59,6 +59,20 @@ namespace MileLio.Branch.BL.Tests
         }
 
         [Fact]
+        public void CreateFacturaRetail_EfectivoEnDolares()
+        {
+            AbrirCaja();
+            // 1220 pagados con 40 dolares (1600 a 40): el vuelto de 380 se da en dolares (9.5) y la caja suma 30.5 dolares
+            var venta = Facade.CreateFacturaRetail(NuevaFactura(1, new[] { new long[] { 1, 2 } }, new[] { 2m, 2, 40 }), null, 0, 9.5m);
+            Assert.Equal(380, venta.Item1.VueltoEfectivoEnMonedaFactura);
+            using (var ctx = Db())
+            {
+                var mov = ctx.EmptyMovimientoCajaSet.Single(x => x.IDDocumento == venta.Item2.IDDocumento);
+                Assert.Equal(new[] { 2m, 30.5m, 40 }, new[] { mov.IDMoneda, mov.Monto, mov.Cotizacion });
+            }
+        }
+
+        [Fact]
         public void CreateFacturaRetail_Errores()
         {
             var cerrada = NuevaFactura(1, DosLineas, new[] { 2m, 1, 1490 });
