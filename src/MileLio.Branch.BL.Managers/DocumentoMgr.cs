@@ -82,8 +82,7 @@ namespace MileLio.Branch.BL
                 Monto = montoIVAInc,
                 SerieInterna = numero != null ? numero.Serie : tipoDoc.SerieInterna,
                 NumeroInterno = numero != null ? numero.Numero
-                    : Context.EmptyDocumentoSet.Where(x => x.IDTipoDocumento == tipoDoc.IDTipoDocumento && x.SerieInterna == tipoDoc.SerieInterna)
-                        .Select(x => x.NumeroInterno).DefaultIfEmpty(0L).Max() + 1
+                    : new DocumentoCommonMgr(Context, CallerUser, Empresa, Sucursal).GetSiguienteNumeroInterno(tipoDoc)
             };
             Context.ApplyChanges(vale);
             Context.SaveChanges();

@@ -40,7 +40,7 @@ namespace MileLio.Branch.BL
             {
                 factura.FechaDocumento = CommonFacade.FechaActual();
                 factura.SerieInterna = tipoDoc.SerieInterna;
-                factura.NumeroInterno = GetSiguienteNumeroInterno(tipoDoc);
+                factura.NumeroInterno = new DocumentoCommonMgr(Context, CallerUser, Empresa, Sucursal).GetSiguienteNumeroInterno(tipoDoc);
             }
             factura.Nombre = tipoDoc.Nombre + " " + factura.SerieYNroInterno;
             // Como el fix-up de las STE: FK desde la navegacion (AnularFactura solo asigna TipoMedioPago)
@@ -88,7 +88,7 @@ namespace MileLio.Branch.BL
                 {
                     IDTipoDocumento = tipoDocVale.IDTipoDocumento,
                     SerieInterna = tipoDocVale.SerieInterna,
-                    NumeroInterno = GetSiguienteNumeroInterno(tipoDocVale)
+                    NumeroInterno = new DocumentoCommonMgr(Context, CallerUser, Empresa, Sucursal).GetSiguienteNumeroInterno(tipoDocVale)
                 };
                 vale.IDEmpresa = Empresa.ID;
                 vale.IDSucursal = Sucursal.ID;
@@ -108,14 +108,6 @@ namespace MileLio.Branch.BL
             }
             Context.ApplyChanges(factura);
             return ret;
-        }
-
-        // Siguiente numero interno de la serie del tipo de documento
-        private long GetSiguienteNumeroInterno(TipoDocumento tipoDoc)
-        {
-            return Context.EmptyDocumentoSet
-                .Where(x => x.IDTipoDocumento == tipoDoc.IDTipoDocumento && x.SerieInterna == tipoDoc.SerieInterna)
-                .Select(x => x.NumeroInterno).DefaultIfEmpty(0L).Max() + 1;
         }
 
         // Guarda la factura como suspendida: sin numerar, sin apertura de caja y sin movimientos

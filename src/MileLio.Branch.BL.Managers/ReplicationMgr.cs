@@ -1,7 +1,5 @@
 using Microsoft.SqlServer.Replication;
 using MileLio.Common.BL;
-using MileLio.Commons.Exceptions;
-using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
 
@@ -43,10 +41,7 @@ namespace MileLio.Branch.BL
 
         private string GetNombre(string codigoParametro)
         {
-            ParametroInst param = new ConfiguracionCommonMgr(Context, CallerUser, Empresa, Sucursal).GetValorParametro(Sucursal, codigoParametro);
-            if (param == null || StringUtils.IsNullOrWhiteSpace(param.ValorPrimitivo))
-                throw new BusinessException(StringUtils.FormatString(ExceptionsMsgs.ParameterNotConfigured, codigoParametro), ExceptionType.FORMATTED);
-            return param.GetString();
+            return new ConfiguracionCommonMgr(Context, CallerUser, Empresa, Sucursal).GetValorParametroConfigurado(Sucursal, codigoParametro, false).GetString();
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MileLio.Commons.Exceptions;
-using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
 using MileLio.Server.BL.Model.ReportsDTO;
@@ -88,10 +86,7 @@ namespace MileLio.Common.BL
         {
             using (var ctx = CreateNewContext())
             {
-                var param = new ConfiguracionCommonMgr(ctx, CallerUser, Empresa, Sucursal).GetValorParametro(sucursal, codigo, true);
-                if (param == null || StringUtils.IsNullOrWhiteSpace(param.ValorPrimitivo))
-                    throw new BusinessException(String.Format(ExceptionsMsgs.ParameterNotConfigured, codigo), ExceptionType.FORMATTED);
-                return param;
+                return new ConfiguracionCommonMgr(ctx, CallerUser, Empresa, Sucursal).GetValorParametroConfigurado(sucursal, codigo, true);
             }
         }
         public List<VariableNegocio> GetEffectiveVariablesNegocio(DateTime fecha)

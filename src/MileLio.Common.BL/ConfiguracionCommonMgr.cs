@@ -29,6 +29,15 @@ namespace MileLio.Common.BL
             return inst;
         }
 
+        // Sin valor, el parametro no esta configurado
+        public ParametroInst GetValorParametroConfigurado(Sucursal sucursal, string codigo, bool usarValorDefault)
+        {
+            var param = GetValorParametro(sucursal, codigo, usarValorDefault);
+            if (param == null || StringUtils.IsNullOrWhiteSpace(param.ValorPrimitivo))
+                throw new BusinessException(StringUtils.FormatString(ExceptionsMsgs.ParameterNotConfigured, codigo), ExceptionType.FORMATTED);
+            return param;
+        }
+
         public MapeoImpresora FindMapeoImpresoraLocal(EntityID<TipoDocumento> tipoDocumento, EntityID<POS> pos)
         {
             return Context.EmptyMapeoImpresoraSet.FirstOrDefault(x => x.IDPOS == pos.ID && x.IDTipoDocumento == tipoDocumento.ID);

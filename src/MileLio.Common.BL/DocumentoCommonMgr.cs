@@ -37,6 +37,14 @@ namespace MileLio.Common.BL
                 .Select(x => (long?)x.IDDocumento).FirstOrDefault();
         }
 
+        // Siguiente numero interno de la serie del tipo de documento
+        public long GetSiguienteNumeroInterno(TipoDocumento tipoDoc)
+        {
+            return Context.EmptyDocumentoSet
+                .Where(x => x.IDTipoDocumento == tipoDoc.IDTipoDocumento && x.SerieInterna == tipoDoc.SerieInterna)
+                .Select(x => x.NumeroInterno).DefaultIfEmpty(0L).Max() + 1;
+        }
+
         public Imprimible GetImprimible(long implId)
         {
             return CreateImplementaciones<Imprimible>().FirstOrDefault(x => x.IDImplementacion == implId);

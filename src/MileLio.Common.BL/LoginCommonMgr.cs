@@ -26,8 +26,7 @@ namespace MileLio.Common.BL
             var hoy = DateTime.Today;
             var empleado = usuario.Empleado;
             if (empleado == null || (empleado.IDSucursal != sucursal.IDSucursal
-                && !ctx.EmptySucursalEmpleadosVarSet.Any(x => x.IDEmpleado == empleado.IDCliente && x.IDSucursal == sucursal.IDSucursal
-                                                             && x.VigenciaDesde <= hoy && (!x.VigenciaHasta.HasValue || x.VigenciaHasta.Value >= hoy))))
+                && !new SucursalCommonMgr(ctx, usuario, sucursal.Empresa, sucursal).GetExcepcionesEmpleado(empleado.GetEntityID(), null, hoy, hoy).Any()))
                 throw new BusinessException(string.Format(Messages.Login_UsuarioNoVendeEnSucursal, usuario.NombreUsuario, sucursal.Nombre), ExceptionType.CONTROLLED);
         }
     }
