@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Objects;
 using System.Linq;
 using MileLio.Common.BL;
+using MileLio.Commons.Exceptions;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
 using Xunit;
@@ -14,6 +15,9 @@ namespace MileLio.Branch.BL.Tests
     // Each test starts from the branch's data file, logged in as the cashier of POS 1 of branch 1
     public abstract class BranchTestBase
     {
+        // Remera M (500 + 22%) y libro (800 + 10%): 610 + 880 = 1490
+        protected static readonly long[][] DosLineas = { new long[] { 1, 1 }, new long[] { 4, 1 } };
+
         protected BranchFacade Facade { get; private set; }
 
         protected BranchTestBase()
@@ -30,6 +34,31 @@ namespace MileLio.Branch.BL.Tests
         protected static MileLioEntities Db()
         {
             return new MileLioEntities();
+        }
+
+        protected static EntityID<T> Id<T>(long id) { return new EntityID<T>(id); }
+
+        protected static string Error(Action a)
+        {
+            return Assert.Throws<BusinessException>(a).Message;
+        }
+
+        // Valor de un parametro de la sucursal; null lo deja sin configurar
+        protected static void SetParametro(long idInst, string valor)
+        {
+            using (var ctx = Db())
+            {
+                var p = ctx.EmptyParametroInstSet.Single(x => x.IDParametroInst == idInst);
+                if (valor == null)
+                    ctx.DeleteObject(p);
+                else
+                {
+                    p.StartTracking();
+                    p.ValorPrimitivo = valor;
+                    ctx.ApplyChanges(p);
+                }
+                ctx.SaveChanges();
+            }
         }
 
         protected ArqueoCaja AbrirCaja()

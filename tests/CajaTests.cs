@@ -14,11 +14,6 @@ namespace MileLio.Branch.BL.Tests
 {
     public class CajaTests : BranchTestBase
     {
-        private static string Error(Action a)
-        {
-            return Assert.Throws<BusinessException>(a).Message;
-        }
-
         private static string N(decimal d)
         {
             return d.ToString("0.##", CultureInfo.InvariantCulture);
@@ -41,18 +36,6 @@ namespace MileLio.Branch.BL.Tests
             var arqueo = Facade.CreateNewArqueoCaja(TipoArqueo.Cierre);
             arqueo.Valores.ForEach(x => x.MontoReal = x.MontoTeorico);
             return Facade.SaveArqueoCaja(arqueo, suspendidas);
-        }
-
-        private static void TransfSaldoCierreCaja(string valor)
-        {
-            using (var ctx = Db())
-            {
-                var p = ctx.EmptyParametroInstSet.Single(x => x.IDParametroInst == 1);
-                p.StartTracking();
-                p.ValorPrimitivo = valor;
-                ctx.ApplyChanges(p);
-                ctx.SaveChanges();
-            }
         }
 
         private static string[] Valores(IEnumerable<ArqueoValorCajaDTO> valores)
@@ -144,7 +127,7 @@ namespace MileLio.Branch.BL.Tests
         [Fact]
         public void SaveArqueoCaja_CierreTransfiereSinRemesa()
         {
-            TransfSaldoCierreCaja(ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Transfiere);
+            SetParametro(1, ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Transfiere);
             var apertura = AbrirCaja();
             Mov(7, 2, 1, 800);
             Cerrar();
@@ -226,7 +209,7 @@ namespace MileLio.Branch.BL.Tests
             Mov(7, 3, 1, 200);
             Mov(7, 4, 1, 250);
             Assert.Equal(new[] { "Efectivo Dólares:10:10", "Efectivo Pesos:300:300", "Vale Pesos:250:250" }, Valores(Facade.GetValoresParaRemesa()));
-            TransfSaldoCierreCaja(ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Todo_Efectivo);
+            SetParametro(1, ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Todo_Efectivo);
             Assert.Equal(new[] { "Vale Pesos:250:250" }, Valores(Facade.GetValoresParaRemesa()));
         }
 
@@ -253,6 +236,7 @@ namespace MileLio.Branch.BL.Tests
             Facade.SaveEntregasCajas(new List<EntityID<ArqueoCaja>> { cierre.GetEntityID(), new EntityID<ArqueoCaja>(4) }, fecha, "Entregado a tesorería");
             var entregas = Db().EmptyArqueoCajaSet.Where(x => x.FechaEntrega == fecha && x.ComentariosEntrega == "Entregado a tesorería").Select(x => x.IDArqueoCaja);
             Assert.Equal(new[] { 4L, cierre.IDArqueoCaja }, entregas.OrderBy(x => x));
+            Assert.Throws<EntityNotFoundException>(() => Facade.SaveEntregasCajas(new List<EntityID<ArqueoCaja>> { Id<ArqueoCaja>(6) }, fecha, "Punta Carretas"));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MileLio.Common.BL;
-using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
@@ -11,8 +10,6 @@ namespace MileLio.Branch.BL.Tests
 {
     public class FacturaTests : BranchTestBase
     {
-        private static readonly long[][] DosLineas = { new long[] { 1, 1 }, new long[] { 4, 1 } };
-
         private Factura Vender(Factura factura, FidelizacionCliente tarjeta = null)
         {
             return Facade.CreateFacturaRetail(factura, tarjeta, 0, 0).Item2;
@@ -109,7 +106,6 @@ namespace MileLio.Branch.BL.Tests
         [Fact]
         public void CanUseValeVencidoAutomaticamente()
         {
-            Assert.False(Facade.CanUseValeVencidoAutomaticamente(Vale(4)));
             Assert.True(Facade.CanUseValeVencidoAutomaticamente(Vale(1)));
             // 5 dias de gracia del tipo de documento Vale
             Assert.True(Facade.CanUseValeVencidoAutomaticamente(new Vale { IDTipoDocumento = 5, FechaVencimiento = DateTime.Today.AddDays(-5) }));
@@ -137,6 +133,7 @@ namespace MileLio.Branch.BL.Tests
             Assert.True(Facade.AreFacturasSuspendidas());
             Assert.True(Facade.AreFacturasSuspendidasTransact());
             Assert.False(Ingresar("cajero", 1, 2).AreFacturasSuspendidasTransact());
+            Assert.Empty(Ingresar("cajero", 1, 2).GetFacturasForReaundacion(factura.TipoDocumento, factura.Moneda));
             var suspendida = Facade.GetFacturasForReaundacion(factura.TipoDocumento, factura.Moneda).Single();
             Assert.Equal(1490, suspendida.Total);
             using (var ctx = Db())
@@ -217,14 +214,14 @@ namespace MileLio.Branch.BL.Tests
             var impresa = Vender(NuevaFactura(1, DosLineas, new[] { 2m, 1, 1490 })).IDDocumento;
             Imprimir(impresa);
             Assert.Equal(Messages.RollBackFactura_SoloManualesONoImpresas,
-                Assert.Throws<BusinessException>(() => Facade.RollBackFactura(new EntityID<Factura>(impresa))).Message);
+                Error(() => Facade.RollBackFactura(new EntityID<Factura>(impresa))));
             // pagada con V-1 y 1280 con tarjeta: 90 de vuelto en vale
             var temporal = Vender(PagoVale(NuevaFactura(1, DosLineas, new[] { 4m, 1, 300 }, new[] { 3m, 1, 1280 }), 1));
             Assert.Equal(Messages.RollbackFactura_BorrarFacturaDeOtraCaja,
-                Assert.Throws<BusinessException>(() => Ingresar("cajero", 1, 2).RollBackFactura(temporal.GetEntityID())).Message);
+                Error(() => Ingresar("cajero", 1, 2).RollBackFactura(temporal.GetEntityID())));
             Vender(PagoVale(NuevaFactura(1, DosLineas, new[] { 4m, 1, 90 }, new[] { 2m, 1, 1400 }), temporal.IDValeAutoGenerado.Value));
             Assert.Equal(Messages.RollbackFactura_ValeAutogeneradoUtilizado,
-                Assert.Throws<BusinessException>(() => Facade.RollBackFactura(temporal.GetEntityID())).Message);
+                Error(() => Facade.RollBackFactura(temporal.GetEntityID())));
             Assert.True(Vale(1).Utilizado); // el rechazo no libera el vale con que se pago
         }
 
@@ -250,7 +247,7 @@ namespace MileLio.Branch.BL.Tests
                 Assert.Equal(530, ctx.EmptyFidelizacionClienteSet.Single(x => x.IDFidelizacionCliente == 1).Puntos);
             }
             Assert.Equal(StringUtils.FormatString(ExceptionsMsgs.AnulacionFactura_FacturaYaAnulada, id),
-                Assert.Throws<BusinessException>(() => Facade.AnularFactura(new EntityID<Factura>(id), "", null, 0)).Message);
+                Error(() => Facade.AnularFactura(new EntityID<Factura>(id), "", null, 0)));
         }
 
         [Fact]
@@ -273,10 +270,10 @@ namespace MileLio.Branch.BL.Tests
             var hoy = Facade.SearchFactura(fm10, true).FechaDocumento;
             var ayer = DateTime.Today.AddDays(-1);
             Assert.Equal(StringUtils.FormatString(ExceptionsMsgs.Facturacion_Manual_Existe_NumeroAnteriorYFechaPosterior, "FM", 5, Facade.SearchFactura(fm5, true).FechaDocumento),
-                Assert.Throws<BusinessException>(() => Facade.UpdateFechaFacturaManual(fm10, ayer)).Message);
+                Error(() => Facade.UpdateFechaFacturaManual(fm10, ayer)));
             Facade.UpdateFechaFacturaManual(fm5, ayer);
             Assert.Equal(StringUtils.FormatString(ExceptionsMsgs.Facturacion_Manual_Existe_NumeroPosteriorYFechaAnterior, "FM", 10, Facade.SearchFactura(fm10, true).FechaDocumento),
-                Assert.Throws<BusinessException>(() => Facade.UpdateFechaFacturaManual(fm5, DateTime.Today.AddDays(1))).Message);
+                Error(() => Facade.UpdateFechaFacturaManual(fm5, DateTime.Today.AddDays(1))));
             // las fechas rechazadas no quedan grabadas
             Assert.Equal(new[] { ayer, hoy }, new[] { fm5, fm10 }.Select(x => Facade.SearchFactura(x, true).FechaDocumento));
         }

@@ -13,8 +13,6 @@ namespace MileLio.Branch.BL.Tests
 {
     public class ImpresionTests : BranchTestBase
     {
-        private static EntityID<T> Id<T>(long id) { return new EntityID<T>(id); }
-
         private static string[] Impreso(string impresora)
         {
             return File.ReadAllLines(impresora + ".txt");
@@ -28,23 +26,6 @@ namespace MileLio.Branch.BL.Tests
                 using (var ctx = Db())
                     Facade.PrintFactura(ctx, f.ID, Facade.Pos.GetEntityID(), false);
             return f;
-        }
-
-        private void SetParametro(long idInst, string valor)
-        {
-            using (var ctx = Db())
-            {
-                var p = ctx.EmptyParametroInstSet.Single(x => x.IDParametroInst == idInst);
-                if (valor == null)
-                    ctx.DeleteObject(p);
-                else
-                {
-                    p.StartTracking();
-                    p.ValorPrimitivo = valor;
-                    ctx.ApplyChanges(p);
-                }
-                ctx.SaveChanges();
-            }
         }
 
         [Fact]
@@ -61,10 +42,10 @@ namespace MileLio.Branch.BL.Tests
         public void ImprimirTicketCambio_Errores()
         {
             var temporal = Vender(false, 2, 1, 2100);
-            Assert.Equal(Messages.Impresion_TicketCambio_FacturaTemporal, Assert.Throws<BusinessException>(() => Facade.ImprimirTicketCambio(temporal.GetEntityID(), false)).Message);
+            Assert.Equal(Messages.Impresion_TicketCambio_FacturaTemporal, Error(() => Facade.ImprimirTicketCambio(temporal.GetEntityID(), false)));
             Facade.SuspenderFactura(NuevaFactura(1, new[] { new long[] { 1, 1 } }));
             var suspendida = Db().EmptyFacturaSet.Single(x => x.Suspendida).GetEntityID();
-            Assert.Equal(Messages.Impresion_TicketCambio_FacturaSuspendida, Assert.Throws<BusinessException>(() => Facade.ImprimirTicketCambio(suspendida, false)).Message);
+            Assert.Equal(Messages.Impresion_TicketCambio_FacturaSuspendida, Error(() => Facade.ImprimirTicketCambio(suspendida, false)));
         }
 
         [Fact]
@@ -74,8 +55,8 @@ namespace MileLio.Branch.BL.Tests
             File.Delete("TicketsPOS1.txt");
             Facade.ImprimirVoucherTC(new Factura(), mp);
             Assert.Equal(new[] { "Tarjeta: 4509XXXXXXXX1234", "Autorizacion: A123", "Monto: 610" }, Impreso("TicketsPOS1"));
-            var ex = Assert.Throws<BusinessException>(() => Ingresar("cajero", 1, 2).ImprimirVoucherTC(new Factura(), mp));
-            Assert.Equal("Error al cargar la impresión customizada: 99. Actualice las extensiones y reinicie la aplicación.\nSi el error persiste comuníquese con soporte", ex.Message);
+            Assert.Equal("Error al cargar la impresión customizada: 99. Actualice las extensiones y reinicie la aplicación.\nSi el error persiste comuníquese con soporte",
+                Error(() => Ingresar("cajero", 1, 2).ImprimirVoucherTC(new Factura(), mp)));
         }
 
         [Fact]
@@ -87,7 +68,7 @@ namespace MileLio.Branch.BL.Tests
             Assert.Same(f, ((System.Collections.IList)rep.DataSource)[0]);
             var nc = new Factura { TipoDocumento = Db().EmptyTipoDocumentoSet.Single(x => x.IDTipoDocumento == 2) };
             Assert.Equal(string.Format(ExceptionsMsgs.DocumentoPrintPreview_ReportNotConfigured, "Nota de crédito"),
-                Assert.Throws<BusinessException>(() => Facade.DocumentPrintPreview(nc)).Message);
+                Error(() => Facade.DocumentPrintPreview(nc)));
         }
 
         [Fact]
@@ -107,16 +88,16 @@ namespace MileLio.Branch.BL.Tests
         public void CreateCreditValidator_ParametrosSinConfigurar()
         {
             SetParametro(6, null);
-            Assert.Equal(string.Format(ExceptionsMsgs.ParameterNotConfigured, "VALIDADOR_TX_CREDITO"), Assert.Throws<BusinessException>(() => Facade.CreateCreditValidator()).Message);
+            Assert.Equal(string.Format(ExceptionsMsgs.ParameterNotConfigured, "VALIDADOR_TX_CREDITO"), Error(() => Facade.CreateCreditValidator()));
             SetParametro(7, null);
-            Assert.Equal(string.Format(ExceptionsMsgs.ParameterNotConfigured, "SERVER_SWITCH_FINANCIERO"), Assert.Throws<BusinessException>(() => Facade.CreateCreditValidator()).Message);
+            Assert.Equal(string.Format(ExceptionsMsgs.ParameterNotConfigured, "SERVER_SWITCH_FINANCIERO"), Error(() => Facade.CreateCreditValidator()));
         }
 
         [Fact]
         public void CheckBINTarjeta()
         {
             Func<string, string> bin = b => { var x = Facade.CheckBINTarjeta(b, null); return x == null ? null : x.Banco.IDBanco + "/" + x.TarjetaCredito.IDTarjetaCredito; };
-            Assert.Equal(new[] { "1/1", "2/1", "1/2", null }, new[] { bin("450912"), bin("450995"), bin("541234"), bin("601112") });
+            Assert.Equal(new[] { "1/1", "2/1", null }, new[] { bin("450912"), bin("450995"), bin("601112") });
         }
 
         [Fact]

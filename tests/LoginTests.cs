@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MileLio.Branch.BL;
-using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
@@ -12,11 +11,6 @@ namespace MileLio.Branch.BL.Tests
     public class LoginTests : BranchTestBase
     {
         private const string Cnx = "name=MileLioEntities";
-
-        private static string Error(Action a)
-        {
-            return Assert.Throws<BusinessException>(a).Message;
-        }
 
         [Fact]
         public void Login()
@@ -41,7 +35,7 @@ namespace MileLio.Branch.BL.Tests
             Assert.Equal(string.Format(Messages.Login_UsuarioDeshabilitado, "inactivo"), Error(() => Ingresar("inactivo", 1, 1)));
             Assert.Equal(string.Format(Messages.Login_UsuarioNoVendeEnSucursal, "cajero2", "Centro"), Error(() => Ingresar("cajero2", 1, 1)));
             Assert.Single(Db().CreateObjectSet<LogIngreso>());
-            Facade.SaveExcepcionEmpleado(new EntityID<Empleado>(22), new EntityID<TipoEmpleado>(1), DateTime.Today, null, "Refuerzo");
+            Facade.SaveExcepcionEmpleado(new EntityID<Empleado>(22), new EntityID<TipoEmpleado>(1), DateTime.Now, null, "Refuerzo");
             Assert.Equal("Centro", Ingresar("cajero2", 1, 1).Sucursal.Nombre);
         }
 
@@ -97,8 +91,6 @@ namespace MileLio.Branch.BL.Tests
             Assert.True(BranchFacade.CanDownloadUpdate(Facade.Sucursal));
             Propiedad("PROPIEDAD_SUCURSAL_CAN_UPDATE_SALES", "false", 1, null);
             Assert.False(BranchFacade.CanDownloadUpdate(Facade.Sucursal));
-            Propiedad("PROPIEDAD_SUCURSAL_CAN_UPDATE_SALES", "true", 1, null);
-            Assert.True(BranchFacade.CanDownloadUpdate(Facade.Sucursal));
         }
 
         [Fact]

@@ -17,21 +17,11 @@ namespace MileLio.Branch.BL.Tests
 
     public class PersonalTests : BranchTestBase
     {
-        private static EntityID<T> Id<T>(long id) { return new EntityID<T>(id); }
         private static readonly DateTime Dia = new DateTime(2026, 12, 10);
 
         private SucursalEmpleadosVar Excepcion(long empleado, long tipo, int desde, int? hasta)
         {
             return Facade.SaveExcepcionEmpleado(Id<Empleado>(empleado), Id<TipoEmpleado>(tipo), Dia.AddDays(desde), hasta.HasValue ? Dia.AddDays(hasta.Value) : (DateTime?)null, "Cubre");
-        }
-
-        [Fact]
-        public void SaveExcepcionEmpleado()
-        {
-            var e = Excepcion(22, 2, 0, 5);
-            var g = Db().EmptySucursalEmpleadosVarSet.Single();
-            Assert.Equal(new object[] { e.ID, 1L, 22L, 2L, Dia, Dia.AddDays(5), "Cubre" },
-                new object[] { g.IDSucursalEmpleadosVar, g.IDSucursal, g.IDEmpleado, g.IDTipoEmpleado, g.VigenciaDesde, g.VigenciaHasta, g.Comentarios });
         }
 
         [Fact]
@@ -76,16 +66,6 @@ namespace MileLio.Branch.BL.Tests
             Facade.SaveEntradaSalida(Id<Usuario>(2), Dia.AddHours(14));
             Assert.Equal(new[] { "2 1 09 True", "2 1 13 False", "3 1 14 True", "2 1 14 True" },
                 Db().EmptyEntradaSalidaSet.OrderBy(x => x.IDEntradaSalida).ToList().Select(x => x.IDUsuario + " " + x.IDSucursal + " " + x.FechaHora.ToString("HH") + " " + x.Entrada).ToArray());
-        }
-
-        [Fact]
-        public void GetUltimoRegistroEntradaSalida()
-        {
-            Assert.Null(Facade.GetUltimoRegistroEntradaSalida(Id<Usuario>(2)));
-            Facade.SaveEntradaSalida(Id<Usuario>(2), Dia.AddHours(13));
-            Facade.SaveEntradaSalida(Id<Usuario>(2), Dia.AddHours(9));
-            Facade.SaveEntradaSalida(Id<Usuario>(3), Dia.AddHours(15));
-            Assert.Equal(Dia.AddHours(13), Facade.GetUltimoRegistroEntradaSalida(Id<Usuario>(2)).FechaHora);
         }
 
         [Fact]

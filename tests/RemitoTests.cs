@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MileLio.Common.BL;
-using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
@@ -12,8 +11,6 @@ namespace MileLio.Branch.BL.Tests
 {
     public class RemitoTests : BranchTestBase
     {
-        private static EntityID<T> Id<T>(long id) { return new EntityID<T>(id); }
-
         private void Facturar(long remito, bool suspendida = false, List<PromocionEnGrupo> promos = null, long? termino = null)
         {
             Facade.FacturarRemito(Id<Remito>(remito), Id<TipoDocumento>(4), suspendida, true, Id<Moneda>(1), Id<ListaPrecio>(2),
@@ -90,6 +87,8 @@ namespace MileLio.Branch.BL.Tests
             var s = Db().EmptyRemitoSet.Single(x => x.IDDocumento == 7).Factura;
             Assert.Equal(new object[] { true, false, DateTime.Today.AddDays(60), 1952m }, new object[] { s.Suspendida, s.FechaImpresion.HasValue, s.FechaVencimiento, s.TotalFinalIVAIncl });
             Assert.Equal(10980m, f.TerminosPago.Single().Monto);
+            var cierre = Facade.SaveArqueoCaja(Facade.CreateNewArqueoCaja(TipoArqueo.Cierre), true);
+            Assert.Equal(10980m, Db().EmptyArqueoCajaSet.Single(x => x.IDArqueoCaja == cierre.IDArqueoCaja).TotalVentasML);
         }
 
         [Fact]
@@ -97,9 +96,9 @@ namespace MileLio.Branch.BL.Tests
         {
             AbrirCaja();
             Facturar(6);
-            Assert.Equal(StringUtils.FormatString(Messages.FacturarRemito_RemitoYaFacturado, "R-1"), Assert.Throws<BusinessException>(() => Facturar(6)).Message);
-            Assert.Equal(StringUtils.FormatString(Messages.FacturarRemito_ClienteSuspendido, "R-3", "Tienda Este"), Assert.Throws<BusinessException>(() => Facturar(8)).Message);
-            Assert.Equal(Messages.FacturacionRemitos_ClienteOEmpresaSinTerminoPagoDef, Assert.Throws<BusinessException>(() => Facturar(7)).Message);
+            Assert.Equal(StringUtils.FormatString(Messages.FacturarRemito_RemitoYaFacturado, "R-1"), Error(() => Facturar(6)));
+            Assert.Equal(StringUtils.FormatString(Messages.FacturarRemito_ClienteSuspendido, "R-3", "Tienda Este"), Error(() => Facturar(8)));
+            Assert.Equal(Messages.FacturacionRemitos_ClienteOEmpresaSinTerminoPagoDef, Error(() => Facturar(7)));
             Assert.Single(Db().EmptyFacturaSet);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
 using MileLio.Commons.Utils;
 using MileLio.Entities;
@@ -10,9 +9,6 @@ namespace MileLio.Branch.BL.Tests
 {
     public class VentaTests : BranchTestBase
     {
-        // Remera M (500 + 22%) y libro (800 + 10%): 610 + 880 = 1490
-        private static readonly long[][] DosLineas = { new long[] { 1, 1 }, new long[] { 4, 1 } };
-
         [Fact]
         public void CreateFacturaRetail()
         {
@@ -76,7 +72,7 @@ namespace MileLio.Branch.BL.Tests
         public void CreateFacturaRetail_Errores()
         {
             var cerrada = NuevaFactura(1, DosLineas, new[] { 2m, 1, 1490 });
-            Assert.Equal(Messages.MovimientoCaja_CajaCerrada, Assert.Throws<BusinessException>(() => Facade.CreateFacturaRetail(cerrada, null, 0, 0)).Message);
+            Assert.Equal(Messages.MovimientoCaja_CajaCerrada, Error(() => Facade.CreateFacturaRetail(cerrada, null, 0, 0)));
             AbrirCaja();
             Func<Factura> manual = () =>
             {
@@ -88,7 +84,7 @@ namespace MileLio.Branch.BL.Tests
             };
             var primera = Facade.CreateFacturaRetail(manual(), null, 0, 0).Item2;
             Assert.Equal(StringUtils.FormatString(Messages.DocumentoManual_ExisteSerieNumero, "Factura manual", "FM", 5, primera.IDDocumento),
-                Assert.Throws<BusinessException>(() => Facade.CreateFacturaRetail(manual(), null, 0, 0)).Message);
+                Error(() => Facade.CreateFacturaRetail(manual(), null, 0, 0)));
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace MileLio.Branch.BL
         internal void SaveEntregasCajas(List<EntityID<ArqueoCaja>> cierres, DateTime fecha, string comentarios)
         {
             var ids = cierres.Select(x => x.ID).ToList();
-            var arqueos = Context.EmptyArqueoCajaSet.Where(x => ids.Contains(x.IDArqueoCaja) && x.TipoArqueo == TipoArqueo.Cierre).ToList();
+            var arqueos = Context.EmptyArqueoCajaSet.Where(x => ids.Contains(x.IDArqueoCaja) && x.Caja.IDSucursal == Sucursal.ID && x.TipoArqueo == TipoArqueo.Cierre).ToList();
             if (arqueos.Count != ids.Distinct().Count())
                 throw new EntityNotFoundException(typeof(ArqueoCaja), ids.First(x => arqueos.All(a => a.IDArqueoCaja != x)));
             foreach (var cierre in arqueos)

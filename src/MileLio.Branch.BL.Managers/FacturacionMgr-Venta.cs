@@ -121,6 +121,7 @@ namespace MileLio.Branch.BL
             factura.FechaDocumento = CommonFacade.FechaActual();
             factura.Nombre = tipoDoc.Nombre + " " + factura.FechaDocumento.ToString("dd/MM/yyyy HH:mm");
             factura.Suspendida = true;
+            factura.IDArqueoApertura = null;
             Context.ApplyChanges(factura);
         }
 

@@ -46,7 +46,7 @@ namespace MileLio.Common.BL
         public List<FacturaSelectionData> GetFacturasForReaundacion(TipoDocumento tipoDocumento, Moneda moneda, POS pos)
         {
             return Context.EmptyFacturaSet
-                .Where(x => x.Suspendida && x.IDSucursal == Sucursal.IDSucursal && x.IDTipoDocumento == tipoDocumento.IDTipoDocumento && x.IDMoneda == moneda.IDMoneda)
+                .Where(x => x.Suspendida && x.IDSucursal == Sucursal.IDSucursal && x.IDPOS == pos.IDPOS && x.IDTipoDocumento == tipoDocumento.IDTipoDocumento && x.IDMoneda == moneda.IDMoneda)
                 .OrderByDescending(x => x.FechaDocumento)
                 .Select(x => new FacturaSelectionData
                 {

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using MileLio.Commons.Exceptions;
 using MileLio.Commons.Properties;
+using MileLio.Commons.Utils;
 using MileLio.Entities;
 
 namespace MileLio.Common.BL
@@ -26,7 +27,7 @@ namespace MileLio.Common.BL
             var hoy = DateTime.Today;
             var empleado = usuario.Empleado;
             if (empleado == null || (empleado.IDSucursal != sucursal.IDSucursal
-                && !new SucursalCommonMgr(ctx, usuario, sucursal.Empresa, sucursal).GetExcepcionesEmpleado(empleado.GetEntityID(), null, hoy, hoy).Any()))
+                && !new SucursalCommonMgr(ctx, usuario, sucursal.Empresa, sucursal).GetExcepcionesEmpleado(empleado.GetEntityID(), null, hoy, DateTimeUtil.GetDateCeiling(hoy)).Any()))
                 throw new BusinessException(string.Format(Messages.Login_UsuarioNoVendeEnSucursal, usuario.NombreUsuario, sucursal.Nombre), ExceptionType.CONTROLLED);
         }
     }

@@ -16,7 +16,7 @@ namespace MileLio.Common.BL
         public List<VendedorSelectionData> GetVendedoresSucursalByFilter(string nombreUsuario, string nombre, string apellido, long? idTipoEmpleado, bool soloHabilitados)
         {
             var hoy = DateTime.Today;
-            var excepciones = new SucursalCommonMgr(Context, CallerUser, Empresa, Sucursal).GetExcepcionesEmpleado(null, null, hoy, hoy);
+            var excepciones = new SucursalCommonMgr(Context, CallerUser, Empresa, Sucursal).GetExcepcionesEmpleado(null, null, hoy, DateTimeUtil.GetDateCeiling(hoy));
             return Context.EmptyUsuarioSet.Where(x => x.Empleado != null).ToList()
                 .Select(u => new { Usuario = u, Excepcion = excepciones.FirstOrDefault(e => e.IDEmpleado == u.Empleado.IDCliente) })
                 .Where(x => x.Excepcion != null || x.Usuario.Empleado.IDSucursal == Sucursal.IDSucursal)

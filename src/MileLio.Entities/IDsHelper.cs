@@ -7,18 +7,17 @@ namespace MileLio.Entities
 {
     public static class IDsHelper
     {
-        extension<T>(T e) where T : EntityBase
+        public static T Clone<T>(this T e, bool keepKeys)
+            where T : EntityBase
         {
-            public T Clone(bool keepKeys)
-            {
-                return (T)e.CloneGraph(keepKeys);
-            }
-            public EntityID<TRef> GetReferenceEntityID<TRef>(Expression<Func<T, TRef>> nav)
-                where TRef : EntityBase
-            {
-                long id = ReferenceID(e, nav);
-                return id == 0 ? null : new EntityID<TRef>(id);
-            }
+            return (T)e.CloneGraph(keepKeys);
+        }
+        public static EntityID<TRef> GetReferenceEntityID<T, TRef>(this T e, Expression<Func<T, TRef>> nav)
+            where T : EntityBase
+            where TRef : EntityBase
+        {
+            long id = ReferenceID(e, nav);
+            return id == 0 ? null : new EntityID<TRef>(id);
         }
         public static EntityID<T> GetEntityID<T>(this T e)
             where T : EntityBase
