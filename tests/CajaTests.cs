@@ -107,10 +107,12 @@ namespace MileLio.Branch.BL.Tests
             Assert.Equal(new[] { "Efectivo Pesos:2830:0", "Tarjeta de crédito Pesos:220:0" }, Valores(arqueo.Valores));
             arqueo.Valores.ForEach(x => x.MontoReal = x.MontoTeorico - (x.Nombre == "Efectivo Pesos" ? 30 : 0));
             arqueo.Comentarios = "Cierre";
+            // Un valor que no es medio de pago (vales) con diferencia tolerada: no genera movimiento de caja
+            arqueo.Valores.Insert(0, new ArqueoValorCajaDTO { TipoValorArqueo = TipoValorArqueo.ValeFaltante, Nombre = "Vales", Moneda = arqueo.Valores[0].Moneda, MontoReal = 10, MontoTeorico = 10.05m });
             var cierre = Facade.SaveArqueoCaja(arqueo, true);
             Assert.False(Facade.IsCajaDelPOSAbierta());
             var c = Db().EmptyArqueoCajaSet.Single(x => x.IDArqueoCaja == cierre.IDArqueoCaja);
-            Assert.Equal(new object[] { TipoArqueo.Cierre, apertura.IDArqueoCaja, 3050m, -30m, EstadoAuditoria.ENVIADO_A_AUDITAR, 2 },
+            Assert.Equal(new object[] { TipoArqueo.Cierre, apertura.IDArqueoCaja, 3050m, -30.05m, EstadoAuditoria.ENVIADO_A_AUDITAR, 3 },
                 new object[] { c.TipoArqueo, c.IDAperturaCaja, c.TotalVentasML, c.MontoDiferencia, c.EstadoAuditoria, c.Valores.Count });
             Assert.Equal(new[] { "3:2:1:-30:1" }, Movs(apertura.IDArqueoCaja, 3));
             var nombre = Db().EmptyFacturaSet.Single(x => x.Suspendida).Nombre;
@@ -211,6 +213,11 @@ namespace MileLio.Branch.BL.Tests
             Assert.Equal(new[] { "Efectivo Dólares:10:10", "Efectivo Pesos:300:300", "Vale Pesos:250:250" }, Valores(Facade.GetValoresParaRemesa()));
             SetParametro(1, ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Todo_Efectivo);
             Assert.Equal(new[] { "Vale Pesos:250:250" }, Valores(Facade.GetValoresParaRemesa()));
+            var cierre = Facade.CreateNewArqueoCaja(TipoArqueo.Cierre);
+            cierre.Valores.ForEach(x => x.MontoReal = x.MontoTeorico);
+            cierre.Valores.Add(new ArqueoValorCajaDTO { TipoValorArqueo = TipoValorArqueo.ValeSobrante, Nombre = "Vales", Moneda = cierre.Valores[0].Moneda, MontoReal = 1, MontoTeorico = 1 });
+            Facade.SaveArqueoCaja(cierre, false);
+            Assert.False(Facade.IsCajaDelPOSAbierta());
         }
 
         [Fact]

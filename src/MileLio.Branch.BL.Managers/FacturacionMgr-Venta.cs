@@ -143,7 +143,7 @@ namespace MileLio.Branch.BL
                 .Where(x => x.IDArqueoApertura == apertura.Item1.ID && !x.FechaImpresion.HasValue && !x.Suspendida && !x.IngresoManual
                             && (!soloPosActual || x.IDPOS == Pos.ID))
                 .OrderByDescending(x => x.IDDocumento)
-                .Select(x => x.GetEntityID()).FirstOrDefault();
+                .FirstOrDefault().GetEntityID();
         }
 
         // Transacciones confirmadas no facturadas (facturas suspendidas) de la caja del POS, las que anota el cierre de caja

@@ -69,7 +69,7 @@ namespace MileLio.Common.BL
         {
             return Context.EmptyFacturaSet
                 .Where(x => x.IDPOS == pos.ID && x.FechaImpresion.HasValue && x.TipoDocumento.EsDevolucion == esDevolucion)
-                .OrderByDescending(x => x.FechaImpresion).Select(x => x.GetEntityID()).FirstOrDefault();
+                .OrderByDescending(x => x.FechaImpresion).FirstOrDefault().GetEntityID();
         }
 
         public List<SerieNumero> GetFormulariosDocumento(EntityID<TipoDocumento> tipoDocumento, string serie, long numero, long idPos)

@@ -127,7 +127,7 @@ namespace MileLio.Entities
         }
         public void SavePropiedadSucursal(string codigo, string valor, long idSucursal, long? idPos)
         {
-            var propiedad = CreateObjectSet<PropiedadSucursal>().FirstOrDefault(x => x.Codigo == codigo && x.IDSucursal == idSucursal && x.IDPOS == idPos)
+            var propiedad = CreateObjectSet<PropiedadSucursal>().Where(x => x.Codigo == codigo && x.IDSucursal == idSucursal).ToList().FirstOrDefault(x => x.IDPOS == idPos)
                             ?? new PropiedadSucursal { Codigo = codigo, IDSucursal = idSucursal, IDPOS = idPos };
             propiedad.Valor = valor;
             ApplyChanges(propiedad);

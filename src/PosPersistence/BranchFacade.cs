@@ -142,8 +142,10 @@ namespace MileLio.Branch.BL
 
         public static List<Sucursal> GetSucursalesForConfiguracion(string connectionString)
         {
-            MileLioEntities ctx = CreateEmptyContext(connectionString);
-            return ctx.EmptySucursalSet.Include(x => x.Empresa).Include(x => x.POSs).ToList();
+            using (MileLioEntities ctx = CreateEmptyContext(connectionString))
+            {
+                return ctx.EmptySucursalSet.Include(x => x.Empresa).Include(x => x.POSs).ToList();
+            }
         }
 
         public string GetVersionSistema()

@@ -117,7 +117,7 @@ namespace MileLio.Branch.BL
                 {
                     if (fondoFijo.Monto > 0)
                     {
-                        var valorFF = arqueo.Valores.Where(x => x.Moneda.ID == fondoFijo.IDMoneda && x.TipoMedioPago.TipoMPago == TipoMPago.Efectivo).FirstOrDefault();
+                        var valorFF = arqueo.Valores.Where(x => x.Moneda.ID == fondoFijo.IDMoneda && x.TipoMedioPago != null && x.TipoMedioPago.TipoMPago == TipoMPago.Efectivo).FirstOrDefault();
                         if (valorFF != null)
                         {
                             valorFF.MontoTeorico -= fondoFijo.Monto;
@@ -130,7 +130,7 @@ namespace MileLio.Branch.BL
             }
             else if (valorDejaSaldo == ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Todo_Efectivo)
             {
-                arqueo.Valores.Where(x => x.TipoMedioPago.TipoMPago == TipoMPago.Efectivo).ToList().ForEach(x => x.MontoTeorico = 0);
+                arqueo.Valores.Where(x => x.TipoMedioPago != null && x.TipoMedioPago.TipoMPago == TipoMPago.Efectivo).ToList().ForEach(x => x.MontoTeorico = 0);
             }
 
             //Saco los que tengan monto Teórico Negativo o 0

@@ -92,9 +92,9 @@ namespace MileLio.Branch.BL
                                                               new EntityID<Moneda>(valor.Moneda.ID),
                                                               IDsHelper.GetEntityID<Moneda>(Empresa.Moneda));
 
-                        /// Genero el movimiento de caja por la diferencia
-                        if (arqueo.TipoArqueo == TipoArqueo.Apertura ||
-                            arqueo.TipoArqueo == TipoArqueo.Cierre)
+                        /// Genero el movimiento de caja por la diferencia (solo de los medios de pago)
+                        if (valor.TipoMedioPago != null && (arqueo.TipoArqueo == TipoArqueo.Apertura ||
+                            arqueo.TipoArqueo == TipoArqueo.Cierre))
                         {
                             MovimientoCaja mc = new MovimientoCaja
                                 {

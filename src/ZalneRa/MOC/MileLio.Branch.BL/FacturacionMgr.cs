@@ -162,8 +162,11 @@ namespace MileLio.Branch.BL
             if (idFacturaAnulacion.HasValue)
             {
                 var facturaOrig = Context.EmptyFacturaSet.Where(x => (x.IDDocumento == idFacturaAnulacion.Value) && (x.Extornada == true)).FirstOrDefault();
-                facturaOrig.Extornada = false;
-                Context.ApplyChanges(facturaOrig);
+                if (facturaOrig != null)
+                {
+                    facturaOrig.Extornada = false;
+                    Context.ApplyChanges(facturaOrig);
+                }
             }
 
             Context.DeleteObject(facturaRemove);
