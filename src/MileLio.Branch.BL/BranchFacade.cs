@@ -2030,16 +2030,14 @@ namespace MileLio.Branch.BL
 
                         foreach (var promo in factura.PromocionesAplicadas)
                         {
-                            var promoAplicada = promo;
-                            ctx.ApplyChanges(promoAplicada);
+                            ctx.ApplyChanges(promo);
                         }
 
                         foreach (var linea in factura.Lineas)
                         {
                             foreach (var promo in linea.PromocionesAplicadas)
                             {
-                                var promoAplicada = promo;
-                                ctx.ApplyChanges(promoAplicada);
+                                ctx.ApplyChanges(promo);
                             }
                         }
 

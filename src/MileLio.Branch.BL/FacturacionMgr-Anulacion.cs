@@ -32,7 +32,7 @@ namespace MileLio.Branch.BL {
             if (!cajaCobrosPreguntar.HasValue) {
                 throw new BusinessException(ExceptionsMsgs.AnulacionFactura_PosSinCaja, ExceptionType.Critical_Error);
             }
-            Tuple<EntityID<ArqueoCaja>, DateTime> arqueoAnterior = new FacturacionMgr(Context, CallerUser, this.Sucursal, this.Pos).GetAperturaCajaActual();
+            Tuple<EntityID<ArqueoCaja>, DateTime> arqueoAnterior = GetAperturaCajaActual();
             if (arqueoAnterior == null) {
                 throw new BusinessException(ExceptionsMsgs.AnulacionFactura_CajaCerrada, ExceptionType.Information);
             }
@@ -270,7 +270,7 @@ namespace MileLio.Branch.BL {
                         fmpNuevo.ValeIDDocumento = fmp.ValeIDDocumento;
                         fmpNuevo.ValeTemp = fmp.Vale;
 
-                        Vale vale = Context.EmptyValeSet.Single(x => (long?)x.IDDocumento == fmp.ValeIDDocumento);//el Single arroja error si devuelve mas de 1 o 0 registros
+                        Vale vale = Context.EmptyValeSet.Single(x => x.IDDocumento == fmp.ValeIDDocumento);//el Single arroja error si devuelve mas de 1 o 0 registros
                         vale.StartTracking();
                         vale.FechaUso = null;
                         vale.IDFacturaMedioPagoUso = null;
@@ -279,13 +279,9 @@ namespace MileLio.Branch.BL {
                 }
                 facturaNotaCredito.MediosPago.Add(fmpNuevo);
             }//foreach (FacturaMedioPago fmp in mediosPagoAnterior)
-            switch (tipoDocFactura.Manual) {
-                case true://Los documentos manuales no generan numeracion el numero continuo lo generamos nosotros.
-                    facturaNotaCredito.SerieInterna = serieDocumentoExtorno;
-                    facturaNotaCredito.NumeroInterno = numeroDocumentomExtorno;
-                    break;
-                case false:
-                    break;
+            if (tipoDocFactura.Manual) {//Los documentos manuales no generan numeracion el numero continuo lo generamos nosotros.
+                facturaNotaCredito.SerieInterna = serieDocumentoExtorno;
+                facturaNotaCredito.NumeroInterno = numeroDocumentomExtorno;
             }
 
             if (facturaNotaCredito.TipoFactura == TipoFactura.Retail) {

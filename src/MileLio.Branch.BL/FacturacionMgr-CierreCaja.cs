@@ -34,8 +34,7 @@ namespace MileLio.Branch.BL
             if (monedaDestino == null)
                 throw new ArgumentNullException("monedaDestino");
 
-            var tiposMovCaja = this.Context.EmptyTipoMovimientoCajaSet;
-            var tipoMovCaja = tiposMovCaja.Where(x => x.InternoSistema && x.Codigo == "COMP_MONEDA").First();
+            var tipoMovCaja = this.Context.EmptyTipoMovimientoCajaSet.Where(x => x.InternoSistema && x.Codigo == "COMP_MONEDA").First();
 
             var montoMonedaDestino = new ProductoCommonMgr(this.Context, this.CallerUser, this.Empresa, this.Sucursal).ConvertPrecio(montoMonedaOrigen, monedaOrigen, monedaDestino, false);
 
@@ -139,8 +138,7 @@ namespace MileLio.Branch.BL
             //Ahora seteo el Monto Real en el teórico, el usuario se lo descontará si es necesario
             arqueo.Valores.ToList().ForEach(x => x.MontoReal = x.MontoTeorico);
 
-            var result = arqueo.Valores.ToList();
-            return result;
+            return arqueo.Valores.ToList();
         }
 
         /// <summary>
@@ -148,8 +146,7 @@ namespace MileLio.Branch.BL
         /// </summary>
         internal void CreateMovimientosCajaRemesa(List<ArqueoValorCajaDTO> valores, string descripcion, DateTime? fecha = null)
         {
-            var tiposMoverCaja = this.Context.EmptyTipoMovimientoCajaSet;
-            var tipoMovCaja = tiposMoverCaja.Where(x => x.Codigo == "REMESA").FirstOrDefault();
+            var tipoMovCaja = this.Context.EmptyTipoMovimientoCajaSet.Where(x => x.Codigo == "REMESA").FirstOrDefault();
 
             if (tipoMovCaja == null)
                 throw new BusinessException(StringUtils.FormatString(ExceptionsMsgs.TipoMovimientoCaja_NotFound, "REMESA"), ExceptionType.DBException);

@@ -16,8 +16,8 @@ namespace MileLio.Branch.BL
             Factura factura = Context.EmptyFacturaSet.First(x => x.IDDocumento == idFactura.ID);
 
             //cargo las propiedades necesarias
-            var tmpCat = Context.EmptyCategoriaProductoSet.ToList();
-            var tmpImp = Context.EmptyImpuestoSet.ToList();
+            Context.EmptyCategoriaProductoSet.ToList();
+            Context.EmptyImpuestoSet.ToList();
             Context.LoadPropertiesIfNull(factura, 
                 x => x.Formularios,
                 x => x.MediosPago[0].Cotizacion,

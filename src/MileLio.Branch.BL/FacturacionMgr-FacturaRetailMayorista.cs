@@ -130,7 +130,7 @@ namespace MileLio.Branch.BL
 
         internal void CreateFacturaMayorista(Factura factura, EntityID<FidelizacionCliente> tarjetaFidelizacionID, bool isAnulacion = false)
         {
-            var res = CreateFacturaPrivate(TipoFactura.Mayorista, factura, null, tarjetaFidelizacionID, 0, 0, isAnulacion);
+            CreateFacturaPrivate(TipoFactura.Mayorista, factura, null, tarjetaFidelizacionID, 0, 0, isAnulacion);
         }
 
         #endregion

@@ -83,7 +83,7 @@ namespace MileLio.Branch.BL
             MonedaCotizacion cotizacionMoneda = new FacturacionCommonMgr(Context, CallerUser, Empresa, Sucursal)
                                 .GetCotizacionMoneda(Sucursal.GetEntityID(), monedaID, CommonFacade.FechaActual());
 
-            Tuple<EntityID<ArqueoCaja>, DateTime> aperturaActual = new FacturacionMgr(Context, CallerUser, Sucursal, Pos).GetAperturaCajaActual();
+            Tuple<EntityID<ArqueoCaja>, DateTime> aperturaActual = GetAperturaCajaActual();
 
 
             Factura factura = new Factura()
@@ -136,7 +136,7 @@ namespace MileLio.Branch.BL
                     Descuento = 0,
                     EsSaldo = item.SKUEmpresa.EsSaldo,
                     IDImpuestoIVA = item.SKUEmpresa.ProductoEmpresa.IDImpuesto,
-                    Impuesto = (decimal)item.SKUEmpresa.ProductoEmpresa.Impuesto.Tasa,
+                    Impuesto = item.SKUEmpresa.ProductoEmpresa.Impuesto.Tasa,
                     IDSKUEmpresa = item.IDSKUEmpresa,
                     SKUEmpresa = item.SKUEmpresa,
                     IDUnidadVenta = item.SKUEmpresa.IDUnidadVentas,
@@ -169,10 +169,7 @@ namespace MileLio.Branch.BL
 
             if (!dejarFacturaSuspendida)
             {
-                EntityID<FidelizacionCliente> fidCli = null;
-                bool seActualizoFid = false; //aca no importa nada, no lo voy a usar
-
-                CreateFacturaMayorista(factura, fidCli);
+                CreateFacturaMayorista(factura, null);
             }
             else
             {
@@ -325,9 +322,7 @@ namespace MileLio.Branch.BL
 
         internal bool AreFacturasTemporalesEnCajaDelPos()
         {
-            bool ultimos5 = false;
-            var ultimo = UltimoIDFacturaTemp(ultimos5);
-            return ultimo != null;
+            return UltimoIDFacturaTemp(false) != null;
         }
         #endregion
     }

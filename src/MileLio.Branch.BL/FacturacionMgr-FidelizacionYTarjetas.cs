@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ILinesContainer = MileLio.Commons.Interfaces.IFactura;
 
 namespace MileLio.Branch.BL
 {

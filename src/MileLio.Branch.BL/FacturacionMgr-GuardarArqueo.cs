@@ -31,7 +31,7 @@ namespace MileLio.Branch.BL
                 if (arqueo.Valores.Any(x => x.MontoTeorico < 0 || x.MontoReal < 0))
                     throw new BusinessException(ExceptionsMsgs.ArqueoCaja_ValoresNegativos);
 
-                if (arqueo.TipoArqueo != TipoArqueo.PreApertura && arqueo.Valores.Any(x => x.TipoValorArqueo != TipoValorArqueo.MedioPago && Math.Abs(x.MontoReal - x.MontoTeorico) > (decimal) 0.1))
+                if (arqueo.TipoArqueo != TipoArqueo.PreApertura && arqueo.Valores.Any(x => x.TipoValorArqueo != TipoValorArqueo.MedioPago && Math.Abs(x.MontoReal - x.MontoTeorico) > 0.1M))
                     throw new ErrorDeProgramacionException("No se puede guardar un arqueo con diferencias en los comprobantes");
 
                 if (Pos.CajaAcumula == null)
@@ -82,9 +82,8 @@ namespace MileLio.Branch.BL
                 var productoMgr = new ProductoCommonMgr(Context, CallerUser, Empresa,Sucursal);
 
                 /// Valores Diferencia de Caja
-                foreach (var valorDTO in arqueo.Valores)
+                foreach (var valor in arqueo.Valores)
                 {
-                    var valor = valorDTO;
 
                     if (valor.MontoTeorico != valor.MontoReal)
                     {
@@ -124,9 +123,8 @@ namespace MileLio.Branch.BL
                 var productoMgrCotizar = new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal);
 
                 /// Valores del arqueo
-                foreach (var valorDTO in arqueo.Valores)
+                foreach (var valor in arqueo.Valores)
                 {
-                    var valor = valorDTO;
 
                     var valorArqueo = new ArqueoValorCaja
                     {
@@ -205,9 +203,8 @@ namespace MileLio.Branch.BL
                     var param = new ConfiguracionCommonMgr(Context, CallerUser, Empresa, Sucursal).GetValorParametro(Sucursal, ParametrosCodes.TRANSF_SALDO_CIERRE_CAJA, true);
                     if (param != null && param.GetLOV().Codigo != ParametrosValues.TRANSF_SALDO_CIERRE_CAJA_Transfiere)
                         {
-                            var arqueoCajaDTO = arqueo;
                             /// Obtengo los valores para hacer remesa segun parametros
-                            var valores = GetValoresParaRemesa(arqueoCajaDTO);
+                            var valores = GetValoresParaRemesa(arqueo);
                             CreateMovimientosCajaRemesa(valores, Messages.CierreCaja_MovimientosRemesaDesc, arqueoCaja.Fecha);
                         }
                 }

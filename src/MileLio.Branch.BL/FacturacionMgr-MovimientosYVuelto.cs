@@ -175,7 +175,7 @@ namespace MileLio.Branch.BL
             foreach (FacturaMedioPago fmp in factura.MediosPago)
             {
                 EntityID<Moneda> eidFmpMoneda = new EntityID<Moneda>(fmp.IDMoneda.Value);
-                TipoMedioPago tipomp = Context.EmptyTipoMedioPagoSet.Single(x => (long?)x.IDTipoMedioPago == fmp.IDTipoMedioPago);
+                TipoMedioPago tipomp = Context.EmptyTipoMedioPagoSet.Single(x => x.IDTipoMedioPago == fmp.IDTipoMedioPago);
                 if (tipomp.TipoMPago == TipoMPago.Efectivo)
                 {
                     totalMPagosEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
@@ -187,8 +187,7 @@ namespace MileLio.Branch.BL
                 }
                 else
                 {
-                    FacturaMedioPago FacturaMPago = fmp;
-                    long idTarjetaFid = FacturaMPago.TarjetaFidIDFidelizacionCliente ?? 0;
+                    long idTarjetaFid = fmp.TarjetaFidIDFidelizacionCliente ?? 0;
                     FidelizacionCliente fidelizacionCliente = Context.FidelizacionClienteSet.Single(x => x.IDFidelizacionCliente == idTarjetaFid);
                     totalMedioPagosEnUSD += ConvertPuntosToMoneda(fmp.Monto, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda), fidelizacionCliente.TarjetaFidelizacion, false);
 

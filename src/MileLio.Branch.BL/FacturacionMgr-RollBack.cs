@@ -113,7 +113,7 @@ namespace MileLio.Branch.BL
 
             // Revertir los vales utilizados
             var valesUtilizados =
-                Context.EmptyFacturaMedioPagoSet.Where(x => (x.IDFactura == factura.ID) && (x.TipoMedioPago.tMedioPago == 3)).Select(x => x.Vale).ToList();
+                Context.EmptyFacturaMedioPagoSet.Where(x => (x.IDFactura == factura.ID) && (x.TipoMedioPago.tMedioPago == (long)TipoMPago.Vale)).Select(x => x.Vale).ToList();
 
             foreach (var vale in valesUtilizados)
             {
@@ -126,7 +126,7 @@ namespace MileLio.Branch.BL
             //se recalcula el saldo del cliente, sumando asumando el afectado al saldo en caso de que se haya pagado con una tarjeta de fidelizacion
             //cabe aclarar que en este punto no se puede recalcular el saldo desde la ctacte dado que se ha borrado la factura. Optamos por recalcular el saldo de manera tradicional
 
-            var pagosFidelizacion = Context.EmptyFacturaMedioPagoSet.Where(x => x.IDFactura == factura.ID && x.TipoMedioPago.tMedioPago == 0).Select(x => new { Monto = x.Monto, Fidelizacion = x.TarjetaFidFidelizacionCliente }).ToList();
+            var pagosFidelizacion = Context.EmptyFacturaMedioPagoSet.Where(x => x.IDFactura == factura.ID && x.TipoMedioPago.tMedioPago == (long)TipoMPago.TarjetaFidelizacion).Select(x => new { Monto = x.Monto, Fidelizacion = x.TarjetaFidFidelizacionCliente }).ToList();
             foreach (var disminucionFidelizacion in pagosFidelizacion)
             {
                 disminucionFidelizacion.Fidelizacion.StartTracking();
