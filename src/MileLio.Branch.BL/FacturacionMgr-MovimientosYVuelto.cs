@@ -169,8 +169,8 @@ namespace MileLio.Branch.BL
         {
             ReturnFacturacion returnFacturacion = null;
 
-            decimal totalMPagosEnMonedaFactura = 0M;
-            decimal totalMedioPagosEnUSD = 0M;
+            decimal totalEfectivoEnMonedaFactura = 0M;
+            decimal totalPagosEnMonedaFactura = 0M;
 
             foreach (FacturaMedioPago fmp in factura.MediosPago)
             {
@@ -178,43 +178,43 @@ namespace MileLio.Branch.BL
                 TipoMedioPago tipomp = Context.EmptyTipoMedioPagoSet.Single(x => x.IDTipoMedioPago == fmp.IDTipoMedioPago);
                 if (tipomp.TipoMPago == TipoMPago.Efectivo)
                 {
-                    totalMPagosEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
+                    totalEfectivoEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
                 }
 
                 if (tipomp.TipoMPago != TipoMPago.TarjetaFidelizacion)
                 {
-                    totalMedioPagosEnUSD += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
+                    totalPagosEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(fmp.Monto, eidFmpMoneda, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
                 }
                 else
                 {
                     long idTarjetaFid = fmp.TarjetaFidIDFidelizacionCliente ?? 0;
                     FidelizacionCliente fidelizacionCliente = Context.FidelizacionClienteSet.Single(x => x.IDFidelizacionCliente == idTarjetaFid);
-                    totalMedioPagosEnUSD += ConvertPuntosToMoneda(fmp.Monto, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda), fidelizacionCliente.TarjetaFidelizacion, false);
+                    totalPagosEnMonedaFactura += ConvertPuntosToMoneda(fmp.Monto, IDsHelper.GetReferenceEntityID(factura, x => x.Moneda), fidelizacionCliente.TarjetaFidelizacion, false);
 
                 }
             }
             foreach (FacturaTerminoPago ftp in factura.TerminosPago)
             {
-                totalMedioPagosEnUSD += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(ftp.Monto, IDsHelper.GetReferenceEntityID(ftp, x => x.Moneda), IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
+                totalPagosEnMonedaFactura += new ProductoCommonMgr(Context, CallerUser, Empresa, Sucursal).ConvertPrecio(ftp.Monto, IDsHelper.GetReferenceEntityID(ftp, x => x.Moneda), IDsHelper.GetReferenceEntityID(factura, x => x.Moneda));
             }
 
-            if (totalMedioPagosEnUSD >= factura.TotalFinalIVAIncl)
+            if (totalPagosEnMonedaFactura >= factura.TotalFinalIVAIncl)
             {
-                decimal totalMedioPagosEnMonedaFactura = totalMedioPagosEnUSD - factura.TotalFinalIVAIncl;
+                decimal vueltoEnMonedaFactura = totalPagosEnMonedaFactura - factura.TotalFinalIVAIncl;
 
-                if (esAnulacion || (totalMedioPagosEnMonedaFactura <= totalMPagosEnMonedaFactura))
+                if (esAnulacion || (vueltoEnMonedaFactura <= totalEfectivoEnMonedaFactura))
                 {
                     returnFacturacion = new ReturnFacturacion
                     {
-                        VueltoEfectivoEnMonedaFactura = totalMedioPagosEnMonedaFactura
+                        VueltoEfectivoEnMonedaFactura = vueltoEnMonedaFactura
                     };
                 }
                 else
                 {
                     returnFacturacion = new ReturnFacturacion
                     {
-                        VueltoEfectivoEnMonedaFactura = totalMPagosEnMonedaFactura,
-                        VueltoValeEnMonedaFactura = totalMedioPagosEnMonedaFactura - totalMPagosEnMonedaFactura,
+                        VueltoEfectivoEnMonedaFactura = totalEfectivoEnMonedaFactura,
+                        VueltoValeEnMonedaFactura = vueltoEnMonedaFactura - totalEfectivoEnMonedaFactura,
                     };
                 }
             }
@@ -224,9 +224,9 @@ namespace MileLio.Branch.BL
                 if (tarjetaFidelizacion != null)
                 {
                     returnFacturacion.TarjetaFidelizacion = tarjetaFidelizacion.Nombre;
-                    decimal totalMedioPagosEnMonedaFacturaVale = totalMedioPagosEnUSD;
+                    decimal totalMedioPagosEnMonedaFacturaVale = totalPagosEnMonedaFactura;
 
-                    if (totalMedioPagosEnUSD > factura.TotalFinalIVAIncl)
+                    if (totalPagosEnMonedaFactura > factura.TotalFinalIVAIncl)
                         totalMedioPagosEnMonedaFacturaVale = factura.TotalFinalIVAIncl;
 
                     // paso el importe a puntos de tarjeta
